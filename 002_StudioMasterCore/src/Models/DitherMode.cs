@@ -1,0 +1,11 @@
+/*
+ * Dither options: none, TPDF, or TPDF with noise shaping.
+ */
+namespace StudioMaster.Core.Models;
+
+public enum DitherMode
+{
+    None,
+    Tpdf,
+    TpdfNoiseShaped
+}
