@@ -43,3 +43,15 @@ public sealed record AlbumBatchReport(
     string AlbumQcMarkdownPath,
     string ManifestJsonPath,
     bool AllPassed);
+
+public sealed class AlbumTrackSpec
+{
+    public int TrackNumber { get; init; }
+    public string FilePath { get; init; } = string.Empty;
+    public string Title { get; init; } = string.Empty;
+    public string Isrc { get; init => field = value?.Trim() ?? string.Empty; } = string.Empty;
+    public double LoudnessOffsetDb { get; init; }
+    public double FadeInMs { get; init; }
+    public double FadeOutMs { get; init; }
+    public double PostGapSilenceMs { get; init; }
+}

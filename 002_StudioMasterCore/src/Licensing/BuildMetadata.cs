@@ -12,6 +12,9 @@ namespace StudioMaster.Core.Licensing;
 
 public static class BuildMetadata
 {
+    private static readonly DateTimeOffset FallbackBuildUtc =
+        new(2026, 12, 10, 0, 0, 0, TimeSpan.Zero);
+
     /// <summary>
     /// Current app semantic version, taken from the assembly's InformationalVersion
     /// (without any build-metadata suffix), else from the assembly version.
@@ -33,9 +36,6 @@ public static class BuildMetadata
     public static byte[]? CompiledPublicKeySpkiDer { get; } = ResolvePublicKeySpki();
 
     public const bool IsSignedRelease = true;
-
-    private static readonly DateTimeOffset FallbackBuildUtc =
-        new(2026, 12, 10, 0, 0, 0, TimeSpan.Zero);
 
     private static string ResolveAppVersion()
     {

@@ -12,5 +12,5 @@ namespace StudioMaster.Core.Licensing;
 /// </summary>
 public interface IRevocationFeedClient
 {
-    Task<string> FetchRawFeedAsync(Uri feedUri, CancellationToken cancellationToken = default);
+    Task<string?> FetchRawFeedAsync(Uri feedUri, CancellationToken cancellationToken = default);
 }

@@ -13,7 +13,8 @@ public enum LicenseGateMode
     /// As member 0, this is the value of default(LicenseGateMode).
     /// </summary>
     EvaluationOpen,
-    Enforced
+    Enforced,
+    StrictPremiumTest
 }
 
 /// <summary>Licence validation outcome (native LUF2 verifier + local state).</summary>
@@ -31,7 +32,9 @@ public enum LicenseValidationStatus
     UnsupportedProduct,
     Corrupted,
     IntegrityError,
-    Revoked
+    Revoked,
+    NotFound,
+    Malformed
 }
 
 /// <summary>Feature gates enforced by <see cref="ILicenseFeatureGate"/>.</summary>

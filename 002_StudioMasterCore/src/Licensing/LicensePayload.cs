@@ -8,7 +8,7 @@ namespace StudioMaster.Core.Licensing;
 
 public sealed record LicenseVerificationResult(
     LicenseValidationStatus Status,
-    LicensePayload? Payload,
+    LicensePayload? Payload = null,
     string? ErrorDetail = null)
 {
     /// <summary>
@@ -70,4 +70,15 @@ public sealed class LicensePayload
     /// GenerateBatchAsync never sets Features, so payloads issued in batches leave it null.
     /// </summary>
     public List<string>? Features { get; set; }
+
+    /// <summary>
+    /// Seats bound to the key: 3 for Studio, 2 for a lifetime Pro key, else 1 (Pro Founders,
+    /// Standard).
+    /// </summary>
+    public int EffectiveSeats => Tier.ToLowerInvariant() switch
+    {
+        "studio" => 3,
+        "standard" => 1,
+        _ => UpdatesUntilUtc.Year >= 2099 ? 2 : 1,
+    };
 }

@@ -146,3 +146,9 @@ public sealed class EqCurveResponse
     public List<float> MidDb { get; set; } = new();
     public List<float> SideDb { get; set; } = new();
 }
+
+public sealed class AudioOutputDevice
+{
+    public string Name { get; set; } = string.Empty;
+    public bool IsDefault { get; set; }
+}

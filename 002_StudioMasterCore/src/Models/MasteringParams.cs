@@ -37,7 +37,7 @@ public sealed class MasteringParams
     /// </summary>
     public List<EqBandConfig> EqBands { get; set; } = CreateDefaultEqBands();
     public bool EqAntiCramping { get; set; } = true;
-    public EqPhaseMode EqPhaseMode { get; set; } = EqPhaseMode.ZeroLatency;
+    public EqPhaseMode EqPhaseMode { get; set; } = EqPhaseMode.MinimumPhase;
     /// <summary>
     /// Null by default and copied as is by Clone; this class never compares its value with the size
     /// of EqBands.
@@ -68,7 +68,7 @@ public sealed class MasteringParams
 
     // Saturation
     public bool SaturationEnabled { get; set; }
-    public SaturationMode SaturationMode { get; set; } = SaturationMode.ModerateParallel;
+    public SaturationMode SaturationMode { get; set; } = SaturationMode.Tube;
     public double SaturationDriveDb { get; set; } = 1.5;
     public double SaturationMix { get; set; } = 0.25;
 
@@ -93,7 +93,7 @@ public sealed class MasteringParams
     /// Stored unsigned, so a negative oversampling factor cannot be held; the default is 4.
     /// </summary>
     public uint LimiterOversampling { get; set; } = 4;
-    public LimiterStyle LimiterStyle { get; set; } = LimiterStyle.Balanced;
+    public LimiterStyle LimiterStyle { get; set; } = LimiterStyle.Transparent;
     public double LimiterStereoLink { get; set; } = 1.0;
 
     // Export
@@ -103,7 +103,7 @@ public sealed class MasteringParams
     public ExportFormat ExportFormat { get; set; } = ExportFormat.Wav;
     public CodecSimulationMode CodecSimulation { get; set; } = CodecSimulationMode.Off;
     public bool CodecDeltaOnly { get; set; }
-    public MonitorMode MonitorMode { get; set; } = MonitorMode.ProcMaster;
+    public MonitorMode MonitorMode { get; set; } = MonitorMode.Studio;
     public double FadeInMs { get; set; }
     public double FadeOutMs { get; set; }
     public double PostGapSilenceMs { get; set; }

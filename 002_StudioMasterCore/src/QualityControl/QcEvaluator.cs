@@ -13,8 +13,6 @@ using StudioMaster.Core.Localization;
 
 namespace StudioMaster.Core.QualityControl;
 
-public enum QcStatus { Pass, Warning, Fail }
-
 public sealed record QcCheckItem(string Platform, QcStatus Status, string Summary, string Detail);
 public sealed record QcEvaluationResult(IReadOnlyList<QcCheckItem> Checks, bool HasFailures, bool HasWarnings);
 
@@ -86,7 +84,7 @@ public static class QcEvaluator
         }
         // A 16-bit master gets this warning even when it is too loud, so the loudness warning
         // below shows only for other bit depths.
-        if (bitDepth == BitDepth.Bit16)
+        if (bitDepth == BitDepth.Pcm16)
         {
             return new QcCheckItem("Apple Music", QcStatus.Warning,
                 loc.GetString("Qc.Apple.Warn16Summary"),

@@ -512,3 +512,5 @@ public static class ReleaseNotesCatalog
         )
     ];
 }
+
+public sealed record ReleaseNoteEntry(string Version, string Date, IReadOnlyList<string> Features, IReadOnlyList<string> Fixes);
