@@ -75,6 +75,7 @@ public sealed class LicensePayload
     /// Seats bound to the key: 3 for Studio, 2 for a lifetime Pro key, else 1 (Pro Founders,
     /// Standard).
     /// </summary>
+    [System.Text.Json.Serialization.JsonIgnore]
     public int EffectiveSeats => Tier.ToLowerInvariant() switch
     {
         "studio" => 3,
