@@ -22,7 +22,7 @@ public sealed class NativeLicenseVerifier : INativeLicenseVerifier
     /// other exceptions reach the caller.
     /// </summary>
     public LicenseVerificationResult Verify(
-        string rawKey,
+        string? rawKey,
         byte[]? publicKeySpkiDer = null,
         DateTimeOffset? appBuildUtc = null,
         IReadOnlyCollection<string>? extraRevokedKeyIds = null)
@@ -130,7 +130,7 @@ public sealed class NativeLicenseVerifier : INativeLicenseVerifier
     /// this method does not catch library load failures, so they surface as exceptions.
     /// </summary>
     public RevocationVerificationResult VerifyRevocationList(
-        string rawList,
+        string? rawList,
         byte[]? publicKeySpkiDer = null,
         DateTimeOffset? nowUtc = null,
         long minAcceptedVersionMs = 0)
