@@ -65,6 +65,8 @@ public sealed class MasteringParams
     public bool StereoEnabled { get; set; } = true;
     public double MonoMakerHz { get; set; } = 100.0;
     public double StereoWidth { get; set; } = 1.0;
+    public double UnmaskAmount { get; set; }
+    public double DeharshAmount { get; set; }
 
     // Saturation
     public bool SaturationEnabled { get; set; }
@@ -166,6 +168,8 @@ public sealed class MasteringParams
         StereoEnabled = StereoEnabled,
         MonoMakerHz = MonoMakerHz,
         StereoWidth = StereoWidth,
+        UnmaskAmount = UnmaskAmount,
+        DeharshAmount = DeharshAmount,
         SaturationEnabled = SaturationEnabled,
         SaturationMode = SaturationMode,
         SaturationDriveDb = SaturationDriveDb,

@@ -41,15 +41,11 @@ public static class AppCompositionRoot
         // same app-data directory that the preset store uses.
         var localization = new JsonLocalizationService(preferences.Language, localesDir);
         var nativeVerifier = new NativeLicenseVerifier();
-        var licenseService = new OfflineLicenseService(
-            verifier: nativeVerifier,
-            bundledTrustAuthorityPublicKeyPem: null);
+        var licenseService = new OfflineLicenseService(nativeVerifier: nativeVerifier);
 
         // Pull any cached revocations BEFORE running the network sync, so a fingerprint already burned
         // offline-published takes effect on the next app start even when the network is down.
-        var revSync = new RevocationSyncService(
-            pinnedTrustAuthorityPublicKeyPem: null,
-            verifier: nativeVerifier);
+        var revSync = new RevocationSyncService(nativeVerifier: nativeVerifier);
         // Reads from local storage only, and an empty set leaves the license service untouched.
         var cached = revSync.LoadCached();
         if (cached.RevokedFingerprints.Count > 0) licenseService.ApplyRevokedFingerprints(cached.RevokedFingerprints);
@@ -59,12 +55,7 @@ public static class AppCompositionRoot
         // feed may be applied after the gate and telemetry below have already read the license
         // state.
         if (enforceLicensing) _ = SyncRevocationsAsync(revSync, licenseService);
-        // `--enforce-license` requests enforce mode explicitly.
-        var enforceLicenseFlag = Environment.GetCommandLineArgs().Any(a =>
-            string.Equals(a, "--enforce-license", StringComparison.OrdinalIgnoreCase));
-        var gateMode = enforceLicensing | enforceLicenseFlag
-            ? LicenseGateMode.Enforce
-            : LicenseGateMode.TrialFriendly;
+        var gateMode = LicenseGateMode.Enforced;
         var featureGate = new LicenseFeatureGate(licenseService, gateMode);
         // Offline trial state handed to the main window.
         var offlineTrial = new OfflineTrialStateService();

@@ -111,13 +111,13 @@ public sealed class SpectrumEqControl : Control
     public event EventHandler<int>? BandSelected;
 
     /// <summary>(bandIndex, newFreqHz, newGainDb)</summary>
-    public event EventHandler<(int Index, double Hz, double GainDb)>? BandMoved;
+    public event EventHandler<(int Index, double Freq, double Gain)>? BandMoved;
 
     /// <summary>(bandIndex, deltaQ)</summary>
-    public event EventHandler<(int Index, double Delta)>? BandQAdjusted;
+    public event EventHandler<(int Index, double Q)>? BandQAdjusted;
 
     /// <summary>(freqHz, gainDb)</summary>
-    public event EventHandler<(double FreqHz, double GainDb)>? BandAddRequested;
+    public event EventHandler<(double Freq, double Gain)>? BandAddRequested;
 
     /// <summary>
     /// Index into EqBands of the band being dragged, or −1 when no drag is active. While it is set,

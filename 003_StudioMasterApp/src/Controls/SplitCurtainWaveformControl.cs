@@ -337,7 +337,7 @@ public sealed class SplitCurtainWaveformControl : Control
             // A bucket is painted in the clip colour when either extreme reaches 0.995 after
             // clamping. Values above 1 are clamped first and therefore always count.
             var clipped = Math.Abs(minV) >= 0.995 || Math.Abs(maxV) >= 0.995;
-            var brush = clipped ? clipBrush : mainBrush;
+            IBrush brush = clipped ? clipBrush : mainBrush;
             // Расширяем ширину для полного покрытия dx
             ctx.DrawRectangle(brush, null, new Rect(x, yMax, Math.Max(1.1, dx - 0.4), barH));
         }

@@ -86,7 +86,7 @@ public sealed class WaveformControl : Control
     /// Raised when the user right-clicks (moves the loop end) or holds Shift while clicking
     /// (moves the loop start). Carries the requested (start, end) ratios in [0..1].
     /// </summary>
-    public event EventHandler<(double loopStart, double loopEnd)>? LoopRangeChanged;
+    public event EventHandler<(double Start, double End)>? LoopRangeChanged;
 
     protected override void OnPointerPressed(PointerPressedEventArgs e)
     {

@@ -54,11 +54,11 @@ public sealed class DspEnumDisplayConverter : IValueConverter, IMultiValueConver
             EqFilterType eft => eft switch
             {
                 EqFilterType.LowShelf => "Low Shelf",
-                EqFilterType.Peak => "Bell (Peak)",
+                EqFilterType.Bell => "Bell (Peak)",
                 EqFilterType.HighShelf => "High Shelf",
-                EqFilterType.HighPassCut => "High-Pass (Cut)",
-                EqFilterType.LowPassCut => "Low-Pass (Cut)",
-                EqFilterType.Tilt => "Tilt Shelf",
+                EqFilterType.HighPass => "High-Pass (Cut)",
+                EqFilterType.LowPass => "Low-Pass (Cut)",
+                EqFilterType.TiltShelf => "Tilt Shelf",
                 EqFilterType.Notch => "Notch",
                 _ => eft.ToString()
             },
@@ -83,26 +83,26 @@ public sealed class DspEnumDisplayConverter : IValueConverter, IMultiValueConver
                 LimiterStyle.Transparent => lang switch { "es" => "Transparente", _ => "Transparent" },
                 LimiterStyle.Punchy => "Punchy",
                 LimiterStyle.Dynamic => lang switch { "fr" => "Dynamique", "es" => "Dinámico", _ => "Dynamic" },
-                LimiterStyle.Modern => "Modern Loud",
+                LimiterStyle.ModernLoud => "Modern Loud",
                 _ => ls.ToString()
             },
             CodecSimulationMode csm => csm switch
             {
                 CodecSimulationMode.Off => "Off",
-                CodecSimulationMode.SpotifyOgg => "Spotify 160k (Ogg)",
-                CodecSimulationMode.Spotify320Ogg => "Spotify 320k (Ogg)",
-                CodecSimulationMode.AppleAac => "Apple AAC 256k",
-                CodecSimulationMode.YoutubeOpus => "YouTube 128k (Opus)",
+                CodecSimulationMode.SpotifyOgg160 => "Spotify 160k (Ogg)",
+                CodecSimulationMode.SpotifyOgg320 => "Spotify 320k (Ogg)",
+                CodecSimulationMode.AppleAac256 => "Apple AAC 256k",
+                CodecSimulationMode.YouTubeOpus128 => "YouTube 128k (Opus)",
                 CodecSimulationMode.Mp3_128 => "MP3 128 kbps",
                 _ => csm.ToString()
             },
             MonitorMode mm => mm switch
             {
                 MonitorMode.Studio => "Studio",
-                MonitorMode.Mono => "Mono Sum",
+                MonitorMode.MonoSum => "Mono Sum",
                 MonitorMode.Smartphone => "Smartphone",
-                MonitorMode.Car => lang switch { "fr" => "Voiture", "es" => "Coche", _ => "Car Stereo" },
-                MonitorMode.PartyClub => "Club PA",
+                MonitorMode.CarStereo => lang switch { "fr" => "Voiture", "es" => "Coche", _ => "Car Stereo" },
+                MonitorMode.ClubPa => "Club PA",
                 MonitorMode.Ns10Studio => "NS-10 Studio",
                 _ => mm.ToString()
             },
@@ -114,23 +114,23 @@ public sealed class DspEnumDisplayConverter : IValueConverter, IMultiValueConver
             },
             BitDepth bd => bd switch
             {
-                BitDepth.PCM16 => "16-bit PCM (CD)",
-                BitDepth.PCM24 => "24-bit PCM (Studio)",
+                BitDepth.Pcm16 => "16-bit PCM (CD)",
+                BitDepth.Pcm24 => "24-bit PCM (Studio)",
                 BitDepth.Float32 => "32-bit Float",
                 _ => bd.ToString()
             },
             DitherMode dm => dm switch
             {
                 DitherMode.None => lang switch { "fr" => "Aucun", "es" => "Ninguno", _ => "None" },
-                DitherMode.TriangularPdf => "TPDF (Triangular)",
-                DitherMode.NoiseShaped => "TPDF Noise-Shaped",
+                DitherMode.Tpdf => "TPDF (Triangular)",
+                DitherMode.TpdfNoiseShaped => "TPDF Noise-Shaped",
                 _ => dm.ToString()
             },
             StemEngineMode sem => sem switch
             {
-                StemEngineMode.Realtime => lang switch { "fr" => "Temps Réel Studio (DSP 0 ms)", "es" => "Tiempo Real Studio (DSP 0 ms)", _ => "Realtime Studio (0 ms DSP)" },
-                StemEngineMode.FastAi => lang switch { "fr" => "IA Rapide (SCNet / HTDemucs MIT)", "es" => "IA Rápida (SCNet / HTDemucs MIT)", _ => "Fast AI (SCNet / HTDemucs MIT)" },
-                StemEngineMode.HighQualityAi => lang switch { "fr" => "IA Studio HD (RoFormer MIT)", "es" => "IA Studio HD (RoFormer MIT)", _ => "Studio HD AI (RoFormer MIT)" },
+                StemEngineMode.AnalyticRealtime => lang switch { "fr" => "Temps Réel Studio (DSP 0 ms)", "es" => "Tiempo Real Studio (DSP 0 ms)", _ => "Realtime Studio (0 ms DSP)" },
+                StemEngineMode.NeuralFast => lang switch { "fr" => "IA Rapide (SCNet / HTDemucs MIT)", "es" => "IA Rápida (SCNet / HTDemucs MIT)", _ => "Fast AI (SCNet / HTDemucs MIT)" },
+                StemEngineMode.NeuralStudioHd => lang switch { "fr" => "IA Studio HD (RoFormer MIT)", "es" => "IA Studio HD (RoFormer MIT)", _ => "Studio HD AI (RoFormer MIT)" },
                 _ => sem.ToString()
             },
             uint uvu => $"{uvu}x",

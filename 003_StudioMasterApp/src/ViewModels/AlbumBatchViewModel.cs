@@ -65,7 +65,7 @@ public sealed partial class AlbumBatchViewModel : ObservableObject
     private ExportFormat _exportFormat = ExportFormat.Wav;
 
     [ObservableProperty]
-    private BitDepth _exportBitDepth = BitDepth.Bits24;
+    private BitDepth _exportBitDepth = BitDepth.Pcm24;
 
     [ObservableProperty]
     private DitherMode _ditherMode = DitherMode.Tpdf;
@@ -311,13 +311,13 @@ public sealed partial class AlbumBatchViewModel : ObservableObject
                     AlbumTitle: string.IsNullOrWhiteSpace(AlbumTitle) ? "Album_Master" : AlbumTitle.Trim(),
                     Artist: Artist.Trim(),
                     Year: Year.Trim(),
-                    TargetLufs: BaseTargetLufs,
+                    BaseTargetLufs: BaseTargetLufs,
                     CeilingDbtp: CeilingDbtp,
-                    TargetSampleRateHz: targetSampleRate,
-                    Format: ExportFormat,
+                    TargetSampleRate: targetSampleRate,
+                    ExportFormat: ExportFormat,
                     BitDepth: ExportBitDepth,
                     DitherMode: DitherMode,
-                    AutoFade: true);
+                    WriteQcReports: true);
 
                 // Takes a snapshot in the current order, so the report's rows line up with the
                 // queue by index.

@@ -100,6 +100,8 @@ public sealed partial class GuidedTourViewModel : ObservableObject
         var tour = GuidedTourCatalog.GetById(tourId ?? "quickstart", lang) ?? catalog[0];
         _activeTour = tour;
         _stepIndex = 0;
+        // Each tour starts from the console on the first rack tab, whatever the last one left.
+        _navigateView(false, 0);
 
         // Marquer la première ouverture du guide
         if (!_prefs.HasSeenWelcomeTour)

@@ -61,8 +61,9 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         _loadedFileName = Loc["Status.NoFile"];
         _referenceFileName = Loc["Status.NoRef"];
         _activeListenBadge = Loc["Split.ListenActiveMaster"];
+        UpdateSplitVisualHighlights();
 
-        Licensing = new LicensingViewModel(licenseService, featureGate, _localization, linkOpener, OpenLicenseDialog, OpenTrialExpiredDialog);
+        Licensing = new LicensingViewModel(licenseService, featureGate, _localization, linkOpener, SetStatus, _ => Stems.RefreshTrialBadge());
         Metrology = new MetrologyViewModel(_localization);
         Ai = new AiAssistantViewModel(_localization);
         Sessions = new SessionPresetsViewModel(sessionRepo, presetRepo, prefsRepo);
@@ -70,7 +71,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         // Presets[0], Genres[0] and Characters[0] below require the localized lists to be
         // non-empty; indexing an empty collection throws.
         Presets = new ObservableCollection<PlatformPreset>(PlatformPresets.GetLocalized(_localization.CurrentLanguage));
-        SelectedPreset = Presets[0];
+        _selectedPreset = Presets[0];
         Genres = new ObservableCollection<GenreProfile>(GenreProfiles.GetLocalized(_localization.CurrentLanguage));
         SelectedGenre = Genres[0];
         Characters = new ObservableCollection<CharacterProfile>(CharacterProfiles.GetLocalized(_localization.CurrentLanguage));
@@ -84,46 +85,42 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         // Silent refresh: no status message, and it returns at once when the engine is null.
         RefreshAudioDevicesInternal(silent: true);
 
-        Tour = new GuidedTourViewModel(
-            prefsRepo,
-            (diag, lufs) => Ai.RunDiagnostics(diag, lufs, IsAutoMasterMode),
-            key => StatusMessage = Loc[key]);
+        Tour = new GuidedTourViewModel(prefsRepo, SetUiState, SetStatus);
 
-        // A stored mode that does not parse, case-insensitively, falls back to Auto;
-        // persistStemMode below writes the enum name back so this parse round-trips on the next
+        // A stored mode that does not parse, case-insensitively, falls back to AnalyticRealtime;
+        // onEngineModeChanged below writes the enum name back so this parse round-trips on the next
         // start.
         var stemMode = Enum.TryParse<StudioMaster.Core.Ai.StemEngineMode>(prefsRepo.Load().PreferredStemEngineMode, ignoreCase: true, out var m)
             ? m
-            : StudioMaster.Core.Ai.StemEngineMode.Auto;
+            : StudioMaster.Core.Ai.StemEngineMode.AnalyticRealtime;
         Multiband = new MultibandViewModel(OnAnyParamChanged);
         Stems = new StemRebalanceViewModel(
             OnAnyParamChanged,
-            onTrialExpired: null,
             trialService: trialService,
-            canTrial: () => true,
-            onProRequired: OpenLicenseDialog,
-            onLocalSeparationAllowed: null,
-            mode: stemMode,
-            language: _localization.CurrentLanguage,
-            persistStemMode: value => _prefsRepo.Update(p => p with
+            isProUnlocked: () => Licensing.IsProUnlocked,
+            onStemTrialExhausted: () => Licensing.OpenProModalCommand.Execute(null),
+            initialEngineMode: stemMode,
+            initialLanguage: _localization.CurrentLanguage,
+            onEngineModeChanged: value =>
             {
-                PreferredStemEngineMode = value.ToString()
-            }));
+                var p = _prefsRepo.Load();
+                p.PreferredStemEngineMode = value.ToString();
+                _prefsRepo.Save(p);
+            });
         _onnxPackStatusText = Loc.Format("Header.OnnxStatus", Stems.InstalledOnnxPackCount);
 
         // Like the export service, the album batch service exists only when the engine does;
         // AlbumBatchViewModel receives null otherwise.
         var albumBatch = engine is not null
-            ? new StudioMaster.Core.Album.AlbumBatchService(engine, _localization)
+            ? new StudioMaster.Core.Album.AlbumBatchService(engine)
             : null;
         Album = new AlbumBatchViewModel(
             albumBatch,
-            buildParams: BuildParams,
-            onStatus: msg => StatusMessage = msg,
-            lang: _localization,
+            getBaseRack: BuildParams,
+            setGlobalStatus: msg => StatusMessage = msg,
+            localization: _localization,
             busy => IsBusy = busy,
-            refreshAudioAfterBatchAsync: RestoreConsoleEngineAfterBatchAsync,
-            tryCheckProFeature: TryCheckProFeature);
+            restoreConsoleEngineAsync: RestoreConsoleEngineAfterBatchAsync);
 
         // The first platform preset supplies the starting rack parameters, including the EQ bands
         // synced below.
@@ -138,7 +135,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             // Properties are filled without recording history, and the history is then seeded from
             // BuildParams so the first snapshot matches what the properties now hold rather than
             // the raw preset.
-            ApplyParamsToProperties(initialParams, updateHistory: false);
+            ApplyParamsToProperties(initialParams);
             _history.Initialize(BuildParams());
             RefreshEqCurveOnly();
             StatusMessage = Loc["Status.Ready"];
@@ -157,8 +154,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         _meterTimer.Tick += OnMeterTick;
         _meterTimer.Start();
         _analysisDebounceTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(180) };
-        // Each tick of the debounce timer runs the preview analysis.
-        _analysisDebounceTimer.Tick += async (_, _) => await RunPreviewAnalysisAsync();
+        // Each tick stops the debounce timer and runs the preview analysis once.
+        _analysisDebounceTimer.Tick += OnAnalysisDebounceTimerTick;
         _historyDebounceTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(420) };
         // FlushPendingHistory stops this timer, so each burst of edits yields a single tick and at
         // most one snapshot.
@@ -291,9 +288,9 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     [RelayCommand]
     private void ToggleMonoMonitor()
     {
-        // Any mode other than MonoSum, not just Stereo, switches to MonoSum.
+        // Any mode other than MonoSum, not just Studio, switches to MonoSum.
         MonitorMode = MonitorMode == MonitorMode.MonoSum
-            ? MonitorMode.Stereo
+            ? MonitorMode.Studio
             : MonitorMode.MonoSum;
     }
 
@@ -385,7 +382,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
                         // Compressor mix is halved and capped at 0.45: 1.0 becomes 0.45 and 0.6
                         // becomes 0.3. Limiter drive drops 1 dB but not below 0.
                         CompMix = Math.Clamp(CompMix * 0.5, 0, 0.45);
-                        LimiterStyle = LimiterStyle.GluedMaster;
+                        LimiterStyle = LimiterStyle.Dynamic;
                         LimiterDriveDb = Math.Max(0, LimiterDriveDb - 1.0);
                         applied++;
                         break;
@@ -400,7 +397,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         if (applied > 0)
         {
             // Bypass is cleared so the fixed master is what plays, and OnAnyParamChanged runs with
-            // its default arguments, unlike undo and redo, which pass updateHistory: false.
+            // its default arguments, unlike undo and redo, which pass recordHistory: false.
             IsBypassed = false;
             OnAnyParamChanged();
             // Analysis runs right away instead of waiting for the debounce timer, so the
@@ -478,10 +475,10 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         var prev = _history.Undo();
         // Null means there is nothing to undo; the properties are left untouched.
         if (prev is null) return;
-        // The restored state is applied and pushed without updateHistory so undoing does not
+        // The restored state is applied and pushed without recordHistory so undoing does not
         // itself create a new history entry.
-        ApplyParamsToProperties(prev, updateHistory: false);
-        OnAnyParamChanged(updateHistory: false);
+        ApplyParamsToProperties(prev);
+        OnAnyParamChanged(recordHistory: false);
         NotifyHistoryStateChanged();
         StatusMessage = Loc["Status.Undone"];
     }
@@ -492,8 +489,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         FlushPendingHistory();
         var next = _history.Redo();
         if (next is null) return;
-        ApplyParamsToProperties(next, updateHistory: false);
-        OnAnyParamChanged(updateHistory: false);
+        ApplyParamsToProperties(next);
+        OnAnyParamChanged(recordHistory: false);
         NotifyHistoryStateChanged();
         StatusMessage = Loc["Status.Redone"];
     }
@@ -508,8 +505,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         // The current parameters, with any pending edit already flushed, are handed to SwitchSlot
         // along with the target index.
         var loaded = _history.SwitchSlot(slot, BuildParams());
-        ApplyParamsToProperties(loaded, updateHistory: false);
-        OnAnyParamChanged(updateHistory: false);
+        ApplyParamsToProperties(loaded);
+        OnAnyParamChanged(recordHistory: false);
         NotifyHistoryStateChanged();
         StatusMessage = Loc.Format("Status.SlotSwitched", slot + 1);
     }
@@ -531,7 +528,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     {
         // Importing is gated behind the neural stem extraction Pro feature; a failed check returns
         // without touching the stem packs.
-        if (!TryCheckProFeature(StudioMaster.Core.Licensing.ProFeature.NeuralStemExtract))
+        if (!TryCheckProFeature(StudioMaster.Core.Licensing.ProFeature.NeuralStemPacks))
             return;
 
         try

@@ -35,7 +35,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             // Order matters: the suggestion is written into the properties first, so BuildParams
             // on the next lines reflects it for the history entry, the engine's EQ curve and the
             // preview analysis.
-            ApplyParamsToProperties(suggestion.Params, raiseClearLock: false);
+            ApplyParamsToProperties(suggestion.Params);
             if (_history.RecordState(BuildParams())) NotifyHistoryStateChanged();
             Ai.SetRawAutoMasterNotes(suggestion.Notes);
             EqCurve = _engine.UpdateParams(BuildParams());
@@ -119,7 +119,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         // parameters; OnAnyParamChanged then pushes them to the engine and schedules a history
         // entry like any edit.
         SoloSelectedBand = false;
-        ApplyParamsToProperties(SelectedPreset.CreateBaseParams(), raiseClearLock: false);
+        ApplyParamsToProperties(SelectedPreset.CreateBaseParams());
         Ai.SetRawAutoMasterNotes(Array.Empty<string>());
         OnAnyParamChanged();
         StatusMessage = Loc["Status.RackReset"];
@@ -172,7 +172,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             // uses.
             band.FreqHz = Math.Clamp(freqHz, 20, 20000);
             // Lowpass, highpass and notch bands keep their gain; only their frequency moves.
-            if (band.FilterType is not (EqFilterType.Lowpass or EqFilterType.Highpass or EqFilterType.Notch))
+            if (band.FilterType is not (EqFilterType.LowPass or EqFilterType.HighPass or EqFilterType.Notch))
                 band.GainDb = Math.Clamp(gainDb, -12, 12);
         }
         finally { _suppressLiveUpdates = false; }
@@ -467,7 +467,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
 
             // The primary suggestion is applied and recorded before the variation passes, so a
             // failure there still leaves it in place.
-            ApplyParamsToProperties(suggestion.Params, raiseClearLock: false);
+            ApplyParamsToProperties(suggestion.Params);
             if (_history.RecordState(BuildParams())) NotifyHistoryStateChanged();
             Ai.SetAutoMasterSuggestion(
                 suggestion,
@@ -563,7 +563,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     public Task SaveSessionProjectAsync(string filePath)
     {
         // Without the session feature the call returns without saving and without a status change.
-        if (!TryCheckProFeature(Core.Licensing.ProFeature.SessionManagement))
+        if (!TryCheckProFeature(Core.Licensing.ProFeature.UnlimitedSessionSave))
             return Task.CompletedTask;
 
         // The work is synchronous and the method always returns a completed task; failures show
@@ -632,7 +632,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             }
             finally { _suppressLiveUpdates = false; }
 
-            ApplyParamsToProperties(doc.Params, raiseClearLock: true);
+            ApplyParamsToProperties(doc.Params, applyMetadata: true);
             Ai.SetRawAutoMasterNotes(doc.AutoMasterNotes);
             // When the audio file exists it is loaded, which runs its own preview; then only the
             // curve is refreshed, and the state is recorded once directly instead of through the
@@ -690,7 +690,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         }
         finally { _suppressLiveUpdates = false; }
 
-        ApplyParamsToProperties(selected.Params, raiseClearLock: false);
+        ApplyParamsToProperties(selected.Params);
         OnAnyParamChanged();
         StatusMessage = Loc.Format("Status.PresetApplied", selected.Name);
     }
@@ -728,7 +728,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     {
         if (_exportService is null || !HasAudio || string.IsNullOrWhiteSpace(outputPath)) return;
 
-        if (!TryCheckProFeature(Core.Licensing.ProFeature.HighResolutionExport))
+        if (!TryCheckProFeature(Core.Licensing.ProFeature.LosslessMasterExport))
             return;
 
         IsBusy = true;
@@ -776,7 +776,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     {
         if (_exportService is null || !HasAudio || string.IsNullOrWhiteSpace(folderPath)) return;
 
-        if (!TryCheckProFeature(Core.Licensing.ProFeature.DistributionPack))
+        if (!TryCheckProFeature(Core.Licensing.ProFeature.DistributionPackExport))
             return;
 
         IsBusy = true;

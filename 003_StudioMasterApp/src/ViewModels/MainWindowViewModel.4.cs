@@ -108,7 +108,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             StemRebalance = Stems.ToConfig(),
             EqEnabled = EqEnabled,
             EqAntiCramping = EqAntiCramping,
-            EqPhaseMode = EqLinearPhase ? EqPhaseMode.LinearPhaseFir : EqPhaseMode.ZeroLatencyIir,
+            EqPhaseMode = EqLinearPhase ? EqPhaseMode.LinearPhase : EqPhaseMode.MinimumPhase,
             SoloEqBand = soloEqBand,
             EqBands = EqBands.Select(b => b.ToConfig()).ToList(),
             UnmaskAmount = UnmaskAmount,
@@ -172,7 +172,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             Stems.LoadFrom(p.StemRebalance);
             EqEnabled = p.EqEnabled;
             EqAntiCramping = p.EqAntiCramping;
-            EqLinearPhase = p.EqPhaseMode == EqPhaseMode.LinearPhaseFir;
+            EqLinearPhase = p.EqPhaseMode == EqPhaseMode.LinearPhase;
             // A null band list is treated as empty. The collection must be synced before the solo
             // index below is checked against it.
             SyncEqBandsCollection(p.EqBands ?? new List<EqBandConfig>());

@@ -10,64 +10,19 @@ using System;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using StudioMaster.Core.Analysis;
 using StudioMaster.Core.Models;
 using StudioMaster.Core.Projects;
 using StudioMaster.Core.Sessions;
 using StudioMaster.App.Services;
-using StudioMaster.Core.Engine;
 using StudioMaster.Core.Localization;
-using StudioMaster.Core.Metadata;
-using StudioMaster.Core.Qc;
 using StudioMaster.Core.Ai;
 using StudioMaster.Core.Presets;
-using StudioMaster.Core.Tutorial;
 using Avalonia.Threading;
 
 namespace StudioMaster.App.ViewModels
 {
     public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     {
-        // Mastering controls
-        [ObservableProperty] private uint _limiterOversampling = 8;
-        /// <summary>
-        /// Limiter defaults are the Crystal style and a stereo link of 1.0.
-        /// </summary>
-        [ObservableProperty] private LimiterStyle _limiterStyle = LimiterStyle.Crystal;
-        [ObservableProperty] private double _limiterStereoLink = 1.0;
-
-        // Export settings
-        [ObservableProperty] private string _selectedSampleRateOption = "48000";
-        /// <summary>
-        /// The export defaults pair a 32-bit float depth with a float WAV format and no dither.
-        /// </summary>
-        [ObservableProperty] private BitDepth _exportBitDepth = BitDepth.Float32;
-        [ObservableProperty] private DitherMode _ditherMode = DitherMode.None;
-        [ObservableProperty] private ExportFormat _exportFormat = ExportFormat.WavFloat32;
-        [ObservableProperty] private CodecSimulationMode _codecSimulation = CodecSimulationMode.None;
-        [ObservableProperty] private bool _codecDeltaOnly;
-
-        // Monitoring
-        [ObservableProperty] private MonitorMode _monitorMode = MonitorMode.Off;
-        
-        // Metadata
-        [ObservableProperty] private string _metaTitle = "";
-        /// <summary>
-        /// Metadata fields start as empty strings rather than null, so text bindings always have a
-        /// value.
-        /// </summary>
-        [ObservableProperty] private string _metaArtist = "";
-        [ObservableProperty] private string _metaAlbum = "";
-        [ObservableProperty] private string _metaYear = "";
-        [ObservableProperty] private string _metaIsrc = "";
-
-        // QC Promo
-        [ObservableProperty] private bool _alsoExportPromoMp3;
-        [ObservableProperty] private bool _alsoExportQcReport;
-        
-        // Performance
-        [ObservableProperty] private bool _isLowGpuMode;
-
         /// <summary>
         /// A null selection is ignored. All later work runs only when SetLanguage reports success,
         /// so a language that fails to switch is neither saved nor applied to the lists.

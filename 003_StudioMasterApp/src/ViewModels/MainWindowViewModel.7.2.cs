@@ -1,7 +1,7 @@
 /*
- * Holds main-screen view-model state: fixed band-name and variation-style tables, setters that
- * route status text, busy, compare and tab state into observable properties, and two debounce tick
- * handlers that stop their timer before acting so the work runs once per quiet period.
+ * Holds main-screen view-model helpers: setters that route status text, busy, compare and tab
+ * state into observable properties, and two debounce tick handlers that stop their timer before
+ * acting so the work runs once per quiet period.
  */
 using System;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -10,12 +10,6 @@ namespace StudioMaster.App.ViewModels;
 
 public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
 {
-    private static readonly string[] DefaultBandNames =
-    [
-        "B1 Low", "B2 Mud", "B3 Mid", "B4 Pres", "B5 De-Harsh", "B6 Side Air", "B7 Air", "B8 Tilt"
-    ];
-    private static readonly string[] VariationCharacterIds = ["punchy", "analog", "balanced"];
-
     private void SetStatus(string msg) => StatusMessage = msg;
     /// <summary>
     /// A null argument leaves that setting untouched; any split value, true or false, also clears

@@ -16,14 +16,9 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using StudioMaster.Core.Presets;
 using StudioMaster.Core.Models;
-using StudioMaster.Core.Assist;
 using StudioMaster.Core.Abstractions;
-using StudioMaster.Core.Scene;
-using StudioMaster.Core.Diagnostics;
 using StudioMaster.Core.Export;
-using StudioMaster.Core.Feedback;
 using StudioMaster.Core.Localization;
-using StudioMaster.Core.Release;
 using StudioMaster.Core.Sessions;
 using StudioMaster.Core.Ai;
 
@@ -41,7 +36,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     private readonly ILocalizationService _localization;
     private readonly IExternalLinkOpener _linkOpener;
     private readonly IAppTelemetryService _telemetry;
-    private readonly RackHistoryService _history;
+    private readonly RackHistoryService _history = new();
     /// <summary>
     /// DispatcherTimer ticks run on the Avalonia UI thread, so handlers attached to these three
     /// timers may touch bound properties directly.
@@ -153,7 +148,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     private IReadOnlyList<float[]> _afterWaveformPeaks = [];
 
     [ObservableProperty]
-    private double _splitCurtainRatio;
+    private double _splitCurtainRatio = 0.5;
 
     [ObservableProperty]
     private string _activeListenBadge = string.Empty;
@@ -408,7 +403,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     private string _selectedSampleRateOption = "44100";
 
     /// <summary>
-    /// Export starts as a Float32 WAV with TPDF dither, codec simulation off and stereo monitoring.
+    /// Export starts as a Float32 WAV with TPDF dither, codec simulation off and studio monitoring.
     /// </summary>
     [ObservableProperty]
     private BitDepth _exportBitDepth = BitDepth.Float32;
@@ -426,7 +421,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     private bool _codecDeltaOnly;
 
     [ObservableProperty]
-    private MonitorMode _monitorMode = MonitorMode.Stereo;
+    private MonitorMode _monitorMode = MonitorMode.Studio;
 
     /// <summary>
     /// The metadata fields start empty; _autoPopulatedMetaTitle is a separate nullable field, so an

@@ -1,6 +1,6 @@
 /*
  * Turns a platform quality-check result into fixed display values: the text fields, plus a badge
- * label and colour chosen from the status. Any status other than Ok or Warning is shown as a red
+ * label and colour chosen from the status. Any status other than Pass or Warning is shown as a red
  * "FAIL".
  */
 using StudioMaster.Core.QualityControl;
@@ -14,13 +14,13 @@ public sealed class QcCheckViewModel {
         Summary = item.Summary;
         Detail = item.Detail;
         BadgeText = item.Status switch {
-            QcStatus.Ok => "OK",
+            QcStatus.Pass => "OK",
             QcStatus.Warning => "WARN",
             _ => "FAIL"
         };
         // A new brush is made for each check, in the same colour as the status.
         BadgeBrush = new SolidColorBrush(item.Status switch {
-            QcStatus.Ok => Color.Parse("#10B981"),
+            QcStatus.Pass => Color.Parse("#10B981"),
             QcStatus.Warning => Color.Parse("#F59E0B"),
             _ => Color.Parse("#F43F5E")
         });

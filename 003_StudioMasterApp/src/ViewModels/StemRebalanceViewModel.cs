@@ -34,10 +34,10 @@ public sealed partial class StemRebalanceViewModel : ObservableObject
     private bool _suppress;
 
     public IReadOnlyList<StemEngineMode> AvailableEngineModes { get; } =
-        new[] { StemEngineMode.Realtime, StemEngineMode.Ai, StemEngineMode.Parallel };
+        new[] { StemEngineMode.AnalyticRealtime, StemEngineMode.NeuralFast, StemEngineMode.NeuralStudioHd };
 
     [ObservableProperty]
-    private StemEngineMode _selectedEngineMode = StemEngineMode.Realtime;
+    private StemEngineMode _selectedEngineMode = StemEngineMode.AnalyticRealtime;
 
     [ObservableProperty]
     private string _hardwareSummaryText = string.Empty;
@@ -54,7 +54,7 @@ public sealed partial class StemRebalanceViewModel : ObservableObject
         Func<bool>? isProUnlocked = null,
         Action? onStemTrialExhausted = null,
         MachineHardwareProfile? hardwareProfile = null,
-        StemEngineMode initialEngineMode = StemEngineMode.Realtime,
+        StemEngineMode initialEngineMode = StemEngineMode.AnalyticRealtime,
         string initialLanguage = "fr",
         Action<StemEngineMode>? onEngineModeChanged = null)
     {
@@ -84,7 +84,7 @@ public sealed partial class StemRebalanceViewModel : ObservableObject
         // Only OnSelectedEngineModeChanged reads the flag on this path, so the selector updates
         // but the engine-mode callback is skipped.
         _suppress = true;
-        SelectedEngineMode = StemEngineMode.Realtime;
+        SelectedEngineMode = StemEngineMode.AnalyticRealtime;
         _suppress = false;
     }
 
@@ -200,16 +200,16 @@ public sealed partial class StemRebalanceViewModel : ObservableObject
     public void RefreshOnnxStatus()
     {
         var states = _modelManager.InspectCatalog();
-        // Only packs whose status is Installed are counted. Packs in any other status reported by
+        // Only packs whose status is Verified are counted. Packs in any other status reported by
         // the catalog are ignored.
-        InstalledOnnxPackCount = states.Count(s => s.Status == StemModelPackStatus.Installed);
+        InstalledOnnxPackCount = states.Count(s => s.Status == StemModelPackStatus.Verified);
     }
 
     public InstalledStemModelState ImportCustomOnnxPack(string sourceFilePath)
     {
         var fileName = Path.GetFileName(sourceFilePath);
         // A file whose name matches an official catalog entry, compared case-insensitively, is
-        // installed as that entry. Any other file name gets a new Ai-mode pack description built
+        // installed as that entry. Any other file name gets a new NeuralFast-mode pack description built
         // from the file itself.
         var pack = StemModelManager.OfficialCatalog.FirstOrDefault(
                        p => string.Equals(p.FileName, fileName, StringComparison.OrdinalIgnoreCase))
@@ -221,7 +221,7 @@ public sealed partial class StemRebalanceViewModel : ObservableObject
                        string.Empty,
                        string.Empty,
                        "User-imported ONNX model",
-                       StemEngineMode.Ai,
+                       StemEngineMode.NeuralFast,
                        8.0,
                        0.0);
 

@@ -70,7 +70,7 @@ public partial class MainWindow : Window
             return;
         }
         // The paid-feature check comes after CanExportAlbum and before the folder picker.
-        if (!vm.TryCheckProFeature(ProFeature.BatchMaster))
+        if (!vm.TryCheckProFeature(ProFeature.AlbumBatchExport))
         {
             return;
         }

@@ -2,7 +2,7 @@
  * Builds in code the item templates that turn model and view-model objects into controls for the
  * window's lists. Simple items become a TextBlock bound to one property through
  * CreateBoundTextBlock. Recent-file and tour items become StudioBtn buttons whose Click goes to
- * this window's handlers and whose Tag is bound to the item's Path or Id, so that value reaches
+ * this window's handlers and whose Tag is bound to the item's FullPath or Id, so that value reaches
  * the handler. The static templates are built once and shared. The instance ones capture this
  * window's handlers.
  */
@@ -23,7 +23,7 @@ namespace StudioMaster.App.Views;
 public partial class MainWindow : Window
 {
     private static IDataTemplate LanguageItemTemplate { get; } =
-        new FuncDataTemplate<LanguageDescriptor>((_, _) => CreateBoundTextBlock("DisplayName"));
+        new FuncDataTemplate<LanguageDescriptor>((_, _) => CreateBoundTextBlock("NativeName"));
 
     /// <summary>
     /// Each read builds a new template, because the lambda subscribes this instance's
@@ -36,7 +36,7 @@ public partial class MainWindow : Window
             FontSize = 10.5,
             TextTrimming = TextTrimming.CharacterEllipsis
         };
-        label.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
+        label.Bind(TextBlock.TextProperty, new Binding("FileName"));
 
         var button = new Button
         {
@@ -48,10 +48,10 @@ public partial class MainWindow : Window
         };
         button.Classes.Add("StudioBtn");
         button.Click += OnRecentFileClick;
-        // Tag and tooltip both carry the full Path, while the label shows only DisplayName,
+        // Tag and tooltip both carry the FullPath, while the label shows only FileName,
         // trimmed with an ellipsis in a narrow panel.
-        button.Bind(Control.TagProperty, new Binding("Path"));
-        button.Bind(ToolTip.TipProperty, new Binding("Path"));
+        button.Bind(Control.TagProperty, new Binding("FullPath"));
+        button.Bind(ToolTip.TipProperty, new Binding("FullPath"));
         return button;
     });
 
@@ -127,13 +127,13 @@ public partial class MainWindow : Window
     });
 
     private static IDataTemplate GenreProfileTemplate { get; } =
-        new FuncDataTemplate<GenreProfile>((_, _) => CreateBoundTextBlock("DisplayName"));
+        new FuncDataTemplate<GenreProfile>((_, _) => CreateBoundTextBlock("Name"));
 
     private static IDataTemplate PlatformPresetTemplate { get; } =
-        new FuncDataTemplate<PlatformPreset>((_, _) => CreateBoundTextBlock("DisplayName"));
+        new FuncDataTemplate<PlatformPreset>((_, _) => CreateBoundTextBlock("Name"));
 
     private static IDataTemplate CharacterProfileTemplate { get; } =
-        new FuncDataTemplate<CharacterProfile>((_, _) => CreateBoundTextBlock("DisplayName"));
+        new FuncDataTemplate<CharacterProfile>((_, _) => CreateBoundTextBlock("Name"));
 
     /// <summary>
     /// Each use builds a fresh UniformGrid. Eight columns means ten items fill one row of eight and

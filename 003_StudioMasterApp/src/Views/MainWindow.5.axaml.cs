@@ -102,7 +102,7 @@ public partial class MainWindow : Window
             var title = new TextBlock();
             header.Children.Add(title);
             Grid.SetColumn(title, 0);
-            title.Bind(TextBlock.TextProperty, new Binding("Title"));
+            title.Bind(TextBlock.TextProperty, new Binding("Platform"));
             title.FontWeight = FontWeight.SemiBold;
             title.FontSize = 11.5;
             title.Foreground = SolidBrush(0xFFF8FAFC);
@@ -110,29 +110,29 @@ public partial class MainWindow : Window
             var badge = new Border();
             header.Children.Add(badge);
             Grid.SetColumn(badge, 1);
-            // The badge colour comes from the item's StatusBrush, so the item decides the status
+            // The badge colour comes from the item's BadgeBrush, so the item decides the status
             // colour. The badge text is drawn dark so it reads against that colour.
-            badge.Bind(Border.BackgroundProperty, new Binding("StatusBrush"));
+            badge.Bind(Border.BackgroundProperty, new Binding("BadgeBrush"));
             badge.CornerRadius = new CornerRadius(4);
             badge.Padding = new Thickness(6, 1, 6, 1);
 
             var badgeText = new TextBlock();
             badge.Child = badgeText;
-            badgeText.Bind(TextBlock.TextProperty, new Binding("StatusText"));
+            badgeText.Bind(TextBlock.TextProperty, new Binding("BadgeText"));
             badgeText.FontSize = 9.5;
             badgeText.FontWeight = FontWeight.Bold;
             badgeText.Foreground = SolidBrush(0xFF071019);
 
             var message = new TextBlock();
             stack.Children.Add(message);
-            message.Bind(TextBlock.TextProperty, new Binding("Message"));
+            message.Bind(TextBlock.TextProperty, new Binding("Summary"));
             message.FontSize = 10.5;
             message.Foreground = SolidBrush(0xFFCBD5E1);
 
-            // Only the advice wraps; the title and message stay on one line each.
+            // Only the detail wraps; the platform and summary stay on one line each.
             var advice = new TextBlock();
             stack.Children.Add(advice);
-            advice.Bind(TextBlock.TextProperty, new Binding("Advice"));
+            advice.Bind(TextBlock.TextProperty, new Binding("Detail"));
             advice.FontSize = 9.5;
             advice.Foreground = SolidBrush(0xFF64748B);
             advice.TextWrapping = TextWrapping.Wrap;

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
@@ -43,6 +44,22 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
+        // The code-built templates of the other partials, handed to the lists that show them.
+        LanguageComboBox.ItemTemplate = LanguageItemTemplate;
+        RecentFilesList.ItemTemplate = RecentFileItemTemplate;
+        AudioDeviceComboBox.ItemTemplate = AudioOutputDeviceTemplate;
+        TourMenuList.ItemTemplate = TourMenuItemTemplate;
+        GenreComboBox.ItemTemplate = GenreProfileTemplate;
+        PlatformPresetList.ItemTemplate = PlatformPresetTemplate;
+        PlatformPresetList.ItemsPanel = EightColumnItemsPanel;
+        CharacterComboBox.ItemTemplate = CharacterProfileTemplate;
+        AutoMasterNotesList.ItemTemplate = new FuncDataTemplate<string>((_, _) => ItemTemplates.BuildDetailLine());
+        SourceWarningsList.ItemTemplate = new FuncDataTemplate<string>((_, _) => ItemTemplates.BuildWarningNote());
+        AiIssuesList.ItemTemplate = new FuncDataTemplate<string>((_, _) => ItemTemplates.BuildBulletLine());
+        UserPresetComboBox.ItemTemplate = new FuncDataTemplate<object>((_, _) => ItemTemplates.BuildRackPresetName());
+        QcChecksList.ItemTemplate = new FuncDataTemplate<QcCheckViewModel>((_, _) => ItemTemplates.BuildQcCheckCard());
+        EqBandsList.ItemTemplate = EqBandTemplate;
+        EqBandsList.ItemsPanel = EqBandsPanelTemplate;
         // Registered on the window itself, so a drop anywhere inside it reaches OnFileDrop.
         AddHandler(DragDrop.DropEvent, OnFileDrop);
         TitleBarDragArea.PointerPressed += OnTitleBarPointerPressed;
@@ -425,7 +442,7 @@ public partial class MainWindow : Window
         SessionMenuButton.Flyout?.Hide();
 
         // The pro check runs before the dialog, so a failed check never shows the save picker.
-        if (!vm.TryCheckProFeature(ProFeature.SessionExport))
+        if (!vm.TryCheckProFeature(ProFeature.UnlimitedSessionSave))
         {
             return;
         }
@@ -579,7 +596,7 @@ public partial class MainWindow : Window
             return;
         }
 
-        if (!vm.TryCheckProFeature(ProFeature.SingleMaster))
+        if (!vm.TryCheckProFeature(ProFeature.LosslessMasterExport))
         {
             return;
         }
@@ -608,7 +625,7 @@ public partial class MainWindow : Window
             return;
         }
 
-        if (!vm.TryCheckProFeature(ProFeature.DistributionPack))
+        if (!vm.TryCheckProFeature(ProFeature.DistributionPackExport))
         {
             return;
         }

@@ -68,16 +68,11 @@ public partial class MainWindow : Window
     });
 
     /// <summary>
-    /// One row of four equal cells gives each band card a quarter of the width.
+    /// Two rows of four equal cells hold the eight band cards, each a quarter of the width.
     /// </summary>
     private static readonly ITemplate<Panel?> EqBandsPanelTemplate = new FuncTemplate<Panel?>(() => new UniformGrid
     {
         Columns = 4,
-        Rows = 1
+        Rows = 2
     });
-
-    public MainWindow()
-    {
-        InitializeComponent();
-    }
 }

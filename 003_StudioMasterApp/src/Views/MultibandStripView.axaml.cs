@@ -3,9 +3,13 @@ using Avalonia.Controls;
 namespace StudioMaster.App.Views;
 
 /// <summary>
-/// Самостоятельный standalone multiband processor.
-/// Это горизонтальный модуль для отдельного окна.
+/// Полосы multiband-компрессора консоли.
+/// Это горизонтальный модуль секции multiband в стойке.
 /// </summary>
-public partial class MainWindow : Window
+public partial class MultibandStripView : UserControl
 {
+    public MultibandStripView()
+    {
+        InitializeComponent();
+    }
 }
