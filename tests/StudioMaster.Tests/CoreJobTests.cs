@@ -121,15 +121,16 @@ public class CoreJobTests
     [Fact]
     public void UserRackPresetIsSavedListedAndDeleted()
     {
-        var store = new UserPresetStore();
+        var dir = TestEnvironment.NewDir();
+        var store = new UserPresetStore(dir);
         var live = new MasteringParams { SoloEqBand = 2, CodecSimulation = CodecSimulationMode.SpotifyOgg160, MonitorMode = MonitorMode.MonoSum, StereoWidth = 1.3 };
         live.Multiband.Bands[0].Solo = true;
         var replaced = store.SavePreset("Loud", "spotify_loud", "techno", "punchy", live);
         store.SavePreset(" loud ", "club_commercial", "house", "analog", live);
         store.SavePreset("Soft", "spotify_standard", "pop", "balanced", new MasteringParams());
 
-        Assert.True(File.Exists(Path.Combine(TestEnvironment.Root, ".config", "LufsForge", "user_presets.json")));
-        var all = new UserPresetStore().LoadAll();
+        Assert.True(File.Exists(Path.Combine(dir, "user_presets.json")));
+        var all = new UserPresetStore(dir).LoadAll();
         Assert.Equal(["Soft", "loud"], all.Select(p => p.Name));
         var loud = all[1];
         Assert.Equal(("club_commercial", "house", "analog", 1.3), (loud.PresetId, loud.GenreId, loud.CharacterId, loud.Params.StereoWidth));
@@ -144,7 +145,8 @@ public class CoreJobTests
     [Fact]
     public void PreferencesAreSavedAndLoadedWithRecentFiles()
     {
-        var store = new UserPreferencesStore();
+        var dir = TestEnvironment.NewDir();
+        var store = new UserPreferencesStore(dir);
         var prefs = store.Load();
         Assert.Equal("fr", prefs.Language);
         prefs.Language = "es";
@@ -155,11 +157,10 @@ public class CoreJobTests
         prefs.AddRecentFile("/M/C.WAV");
         store.Save(prefs);
 
-        var back = new UserPreferencesStore().Load();
+        var back = new UserPreferencesStore(dir).Load();
         Assert.Equal(("es", true, "welcome"), (back.Language, back.LowGpuMode, back.CompletedTours.Single()));
         Assert.Equal(["/M/C.WAV", "/m/g.wav", "/m/f.wav", "/m/e.wav", "/m/d.wav", "/m/b.wav"], back.RecentFiles);
 
-        var dir = UserPresetStore.GetDefaultAppDataDirectory();
         Assert.Empty(Directory.GetFiles(dir, "*.tmp"));
         File.WriteAllText(Path.Combine(dir, "user_prefs.json"), "{ broken");
         Assert.Equal("fr", store.Load().Language);

@@ -1,5 +1,8 @@
 using System.Runtime.CompilerServices;
 
+// The app's stores share one application-data folder, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace StudioMaster.Tests;
 
 /// <summary>
