@@ -90,8 +90,10 @@ public class AppViewModelTests
     {
         using var vm = NewViewModel();
         await vm.LoadAudioFileAsync(WriteWav("mix.wav"));
+        var start = Rack(vm);
         await vm.RunAutoMasterCommand.ExecuteAsync(null);
         var primary = Rack(vm);
+        Assert.NotEqual(start, primary);
 
         vm.SwitchSnapshotSlotCommand.Execute("1");
         var variation = Rack(vm);

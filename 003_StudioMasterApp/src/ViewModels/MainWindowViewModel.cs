@@ -134,7 +134,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     private CharacterProfile? _selectedCharacter;
 
     [ObservableProperty]
-    private double _autoMasterIntensity;
+    private double _autoMasterIntensity = 0.72;
 
     [ObservableProperty]
     private EqBandViewModel? _selectedEqBand;

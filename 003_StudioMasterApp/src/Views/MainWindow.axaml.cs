@@ -109,6 +109,7 @@ public partial class MainWindow : Window
         // change.
         SizeChanged += (_, _) => ScheduleTourSpotlightUpdate();
         KeyDown += OnMainWindowKeyDown;
+        Activated += (_, _) => (DataContext as MainWindowViewModel)?.SyncSharedExternalState();
     }
 
     private void OnMainWindowDataContextChanged(object? sender, EventArgs e)

@@ -68,11 +68,11 @@ public partial class MainWindow : Window
     });
 
     /// <summary>
-    /// Two rows of four equal cells hold the eight band cards, each a quarter of the width.
+    /// Rows of four equal cells, as many as the band count needs, give each band card a quarter of
+    /// the width.
     /// </summary>
     private static readonly ITemplate<Panel?> EqBandsPanelTemplate = new FuncTemplate<Panel?>(() => new UniformGrid
     {
-        Columns = 4,
-        Rows = 2
+        Columns = 4
     });
 }
