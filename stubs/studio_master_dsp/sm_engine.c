@@ -242,10 +242,10 @@ EXPORT char *sm_export_master(void *h, const char *json, const char *out_path)
         if (rc != 0 || sm_read_audio(out_path, &written, err, sizeof err) != 0) r = envelope(NULL, err);
         else {
             sm_analyze(&written, &an);
-            cJSON *d = cJSON_CreateObject(), *bd = cJSON_GetObjectItem(j, "export_bit_depth"), *fm = cJSON_GetObjectItem(j, "export_format");
+            cJSON *d = cJSON_CreateObject(), *fm = cJSON_GetObjectItem(j, "export_format");
             cJSON_AddStringToObject(d, "output_path", out_path);
             cJSON_AddNumberToObject(d, "output_sample_rate", written.sample_rate);
-            cJSON_AddItemToObject(d, "output_bit_depth", bd ? cJSON_Duplicate(bd, 1) : cJSON_CreateString("Pcm24"));
+            cJSON_AddStringToObject(d, "output_bit_depth", written.bit_depth == 16 ? "Pcm16" : written.bit_depth == 24 ? "Pcm24" : "Float32");
             cJSON_AddItemToObject(d, "output_format", fm ? cJSON_Duplicate(fm, 1) : cJSON_CreateString("Wav"));
             cJSON_AddNumberToObject(d, "applied_limiter_drive_db", round(drive * 1e4) / 1e4);
             cJSON_AddNumberToObject(d, "applied_safety_trim_db", round(trim * 1e4) / 1e4);
@@ -389,7 +389,8 @@ static const SmAudio *selected(SmEngine *e, int mode, int bypass, double t, size
 EXPORT uint32_t sm_get_live_meters(void *h, SmLiveMeters *m)
 {
     SmEngine *e = h;
-    if (!e || !m || pthread_mutex_trylock(&e->mu) != 0) return 0;
+    if (!e || !m) return 0;
+    int busy = pthread_mutex_trylock(&e->mu) != 0; /* a render, export, auto master or load: transport only */
     pthread_mutex_lock(&e->tmu);
     double t = position(e);
     memset(m, 0, sizeof *m);
@@ -402,6 +403,7 @@ EXPORT uint32_t sm_get_live_meters(void *h, SmLiveMeters *m)
     m->peak_left_db = m->peak_right_db = m->live_true_peak_db = -120.f;
     m->momentary_lufs = -70.f;
     m->stereo_correlation = 1.f;
+    if (busy) return 1;
     if (e->has_src) {
         size_t end, win, pk_win;
         double match, tp = 0, mom = -70, pl = 0, pr = 0, lr = 0, ll = 0, rr = 0;

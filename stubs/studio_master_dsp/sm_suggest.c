@@ -1,7 +1,9 @@
 /*
  * Stand-in for the product's native DSP core: auto-master, reference-match and AI-mix suggestions,
  * derived from the loaded analyses and the last params received (preset target and ceiling, genre,
- * character and intensity each change the result). The genre guess stays auto_neutral.
+ * character and intensity each change the result). The AI genre is the GENRES entry whose low / mud /
+ * presence / air profile lies nearest (dB distance d) to the source spectrum against its trend,
+ * with confidence 1 / (1 + d / 2).
  */
 #include "sm.h"
 #include <locale.h>
@@ -101,6 +103,14 @@ static const Genre GENRES[] = {
     {"jazz_acoustic", 0, 0, 0, 0.5, 1.0, 0.5},      {"classical", 0, 0, 0, 0, 1.0, 0.4},
     {"indie_lofi", 0.5, 0, -0.5, -1.0, 1.0, 0.7},
 };
+#define NGENRES (int)(sizeof GENRES / sizeof *GENRES)
+/* English names of GENRES, in its order (GenreProfiles.AllEnglish). */
+static const char *const GENRE_NAMES[NGENRES] = {
+    "Auto / Balanced Neutral", "Rock / Grunge", "Hard Rock / Metal", "Pop / Modern Pop", "Hip-Hop / Rap / Trap",
+    "Techno / Industrial", "House / Tech House", "Trance / Progressive / EDM", "Drum & Bass / Dubstep",
+    "Disco / Funk / Nu-Disco", "R&B / Soul / Neo-Soul", "Reggae / Dub", "Jazz / Acoustic", "Classical / Orchestral",
+    "Indie / Lo-Fi / Folk",
+};
 
 cJSON *sm_auto_master_json(SmEngine *e, const char *preset, const char *genre, const char *character, double intensity)
 {
@@ -196,24 +206,34 @@ static void issue(cJSON *a, const char *code, const char *severity, cJSON *detai
 cJSON *sm_ai_mix_json(SmEngine *e)
 {
     const SmAnalysis *an = &e->src_an;
-    double slope, icpt, r2, mud = excess(an->spec, 200, 500), harsh = excess(an->spec, 3000, 8000), sub = excess(an->spec, 20, 60);
-    fit(an->spec, &slope, &icpt, &r2);
-    double conf = round(clampd(0.3 + 0.6 * r2, 0.3, 0.9) * 100) / 100;
-    cJSON *d = cJSON_CreateObject(), *top = cJSON_CreateArray(), *g = cJSON_CreateObject(), *is = cJSON_CreateArray();
-    cJSON_AddStringToObject(d, "detected_genre_id", "auto_neutral");
-    cJSON_AddStringToObject(d, "detected_genre_name", "Auto / Neutral");
-    cJSON_AddNumberToObject(d, "confidence", conf);
-    cJSON_AddStringToObject(g, "genre_id", "auto_neutral");
-    cJSON_AddStringToObject(g, "display_name", "Auto / Neutral");
-    cJSON_AddNumberToObject(g, "confidence", conf);
-    cJSON_AddItemToArray(top, g);
+    double mud = excess(an->spec, 200, 500), harsh = excess(an->spec, 3000, 8000), sub = excess(an->spec, 20, 60);
+    double low = excess(an->spec, 40, 150), presence = excess(an->spec, 2000, 6000), air = excess(an->spec, 6000, 16000), conf[NGENRES];
+    int order[NGENRES];
+    for (int i = 0; i < NGENRES; i++) { /* confidences, and the genres sorted by them (insertion) */
+        const Genre *g = &GENRES[i];
+        conf[i] = 1.0 / (1.0 + 0.5 * sqrt(pow(low - g->low, 2) + pow(mud - g->mud, 2) + pow(presence - g->presence, 2) + pow(air - g->air, 2)));
+        int k = i;
+        for (; k > 0 && conf[order[k - 1]] < conf[i]; k--) order[k] = order[k - 1];
+        order[k] = i;
+    }
+    cJSON *d = cJSON_CreateObject(), *top = cJSON_CreateArray(), *is = cJSON_CreateArray();
+    cJSON_AddStringToObject(d, "detected_genre_id", GENRES[order[0]].id);
+    cJSON_AddStringToObject(d, "detected_genre_name", GENRE_NAMES[order[0]]);
+    cJSON_AddNumberToObject(d, "confidence", round(conf[order[0]] * 100) / 100);
+    for (int k = 0; k < 3; k++) {
+        cJSON *g = cJSON_CreateObject();
+        cJSON_AddStringToObject(g, "genre_id", GENRES[order[k]].id);
+        cJSON_AddStringToObject(g, "display_name", GENRE_NAMES[order[k]]);
+        cJSON_AddNumberToObject(g, "confidence", round(conf[order[k]] * 100) / 100);
+        cJSON_AddItemToArray(top, g);
+    }
     cJSON_AddItemToObject(d, "top_genres", top);
     if (an->clipped > 0 || an->sample_peak >= -0.01)
-        issue(is, "ClippedSource", "critical", text("%llu clipped samples, sample peak %.2f dBFS.", (unsigned long long)an->clipped, an->sample_peak), 0, an->sample_peak);
+        issue(is, "ClippedSource", "critical", text("%llu clipped samples, true peak %.2f dBTP.", (unsigned long long)an->clipped, an->true_peak), 0, an->true_peak);
     if (e->src.channels > 1 && an->corr < 0.2)
         issue(is, "PhaseRisk", an->corr < 0 ? "critical" : "warn", text("Stereo correlation %.2f.", an->corr), 0, NAN);
     if (sub > 3) issue(is, "SubExcess", "warn", text("Sub band %.1f dB above the spectral trend.", sub), 40, sub);
-    if (mud > 2.5) issue(is, "MudBuildup", "warn", text("200-500 Hz %.1f dB above the spectral trend.", mud), 300, mud);
+    if (mud > 2.5) issue(is, "MudBuildup", "warn", text("200-500 Hz %.1f dB above the spectral trend.", mud), 300, mud - 2.5);
     if (harsh > 2.5) issue(is, "HarshSibilance", "warn", text("3-8 kHz %.1f dB above the spectral trend.", harsh), 5000, harsh);
     if (an->crest < 8.0) issue(is, "OverCompressed", "warn", text("Crest factor %.1f dB.", an->crest), 0, an->crest);
     if (cJSON_GetArraySize(is) == 0) issue(is, "HealthyMix", "info", text("No issue measured (crest %.1f dB, correlation %.2f).", an->crest, an->corr), 0, NAN);

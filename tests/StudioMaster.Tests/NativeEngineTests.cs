@@ -1,5 +1,6 @@
 using StudioMaster.Core.Licensing;
 using StudioMaster.Core.Models;
+using StudioMaster.Core.Presets;
 using StudioMaster.NativeInterop;
 using Xunit;
 
@@ -26,16 +27,16 @@ public class NativeEngineTests
     }
 
     [Theory]
-    [InlineData(ExportFormat.Wav, null)]
-    [InlineData(ExportFormat.Flac, 48000)]
-    public void AnExportMeetsTheTargetLoudnessUnderTheCeiling(ExportFormat format, int? targetSampleRate)
+    [InlineData(ExportFormat.Wav, null, BitDepth.Pcm16, BitDepth.Pcm16)]
+    [InlineData(ExportFormat.Flac, 48000, BitDepth.Float32, BitDepth.Pcm24)] // FLAC holds no float: written as 24-bit
+    public void AnExportMeetsTheTargetLoudnessUnderTheCeiling(ExportFormat format, int? targetSampleRate, BitDepth asked, BitDepth written)
     {
         using var engine = new StudioMasterEngine();
         var dir = TestEnvironment.NewDir();
         engine.LoadFile(TestAudio.WriteSineWav(Path.Combine(dir, "in.wav"), 1000, -24, 4, 44100));
         var p = new MasteringParams
         {
-            LimiterTargetLufs = -12, LimiterCeilingDbtp = -1, ExportBitDepth = BitDepth.Pcm16,
+            LimiterTargetLufs = -12, LimiterCeilingDbtp = -1, ExportBitDepth = asked,
             ExportFormat = format, TargetSampleRate = (uint?)targetSampleRate,
         };
 
@@ -45,9 +46,26 @@ public class NativeEngineTests
         var rate = (uint)(targetSampleRate ?? 44100);
         Assert.Equal(-12, report.After.IntegratedLufs, 0.5);
         Assert.True(report.After.TruePeakDbtp < -1, $"true peak {report.After.TruePeakDbtp}");
-        Assert.Equal((rate, rate, format.ToString().ToUpperInvariant(), (ushort?)16), (report.OutputSampleRate, report.After.SourceInfo.SampleRate, report.After.SourceInfo.Format, report.After.SourceInfo.BitDepth));
+        Assert.Equal((rate, rate, format.ToString().ToUpperInvariant(), (ushort?)(written == BitDepth.Pcm16 ? 16 : 24), written),
+            (report.OutputSampleRate, report.After.SourceInfo.SampleRate, report.After.SourceInfo.Format, report.After.SourceInfo.BitDepth, report.OutputBitDepth));
         Assert.Equal(4, report.After.SourceInfo.DurationSecs, 0.01);
         Assert.Equal(-24, report.Before.IntegratedLufs, 0.2);
+    }
+
+    [Fact]
+    public void TheAiGenreFollowsTheSpectrum()
+    {
+        using var engine = new StudioMasterEngine();
+        var dir = TestEnvironment.NewDir();
+        engine.LoadFile(TestAudio.WriteSineWav(Path.Combine(dir, "bass.wav"), 60, -18, 5, 48000));
+        var bass = engine.AnalyzeAiMix();
+        engine.LoadFile(TestAudio.WriteSineWav(Path.Combine(dir, "bright.wav"), 8000, -18, 5, 48000));
+        var bright = engine.AnalyzeAiMix();
+
+        // A 60 Hz sine lies nearest a genre with the most low end, an 8 kHz one a genre with the most air.
+        Assert.Equal(("dnb_dubstep", "trance_edm"), (bass.DetectedGenreId, bright.DetectedGenreId));
+        Assert.Equal(bass.DetectedGenreId, bass.TopGenres[0].GenreId);
+        Assert.Contains(GenreProfiles.AllEnglish, g => g.Id == bright.DetectedGenreId && g.Name == bright.DetectedGenreName);
     }
 
     [Fact]
