@@ -67,7 +67,7 @@ public sealed class UserPresetStore : IUserPresetRepository
         }
 
         // A missing or unreadable file yields an empty list, so a later SavePreset rewrites the
-        // file with just the new preset.
+        // file with just the new preset; an unreadable one is first copied to .bak.
         try
         {
             var json = File.ReadAllText(_filePath);
@@ -75,6 +75,7 @@ public sealed class UserPresetStore : IUserPresetRepository
         }
         catch
         {
+            try { File.Copy(_filePath, _filePath + ".bak", overwrite: true); } catch { }
             return [];
         }
     }

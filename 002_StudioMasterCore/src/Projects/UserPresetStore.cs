@@ -98,6 +98,9 @@ public sealed class UserPresetStore : IUserPresetRepository
         }
         catch
         {
+            // The unreadable file is copied to .bak first, so the next save or delete, which
+            // rewrites the file from this empty list, does not erase the presets it held.
+            try { File.Copy(_filePath, _filePath + ".bak", overwrite: true); } catch { }
             return new();
         }
     }

@@ -186,6 +186,14 @@ public sealed class ConsoleFaderControl : Control
         }
     }
 
+    // A capture lost without a release (the window loses focus mid-drag) also ends the drag.
+    protected override void OnPointerCaptureLost(PointerCaptureLostEventArgs e)
+    {
+        base.OnPointerCaptureLost(e);
+        _isDragging = false;
+        InvalidateVisual();
+    }
+
     protected override void OnPointerWheelChanged(PointerWheelEventArgs e)
     {
         base.OnPointerWheelChanged(e);

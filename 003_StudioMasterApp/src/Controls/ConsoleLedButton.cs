@@ -51,6 +51,8 @@ public sealed class ConsoleLedButton : Control
         // Any change to these properties requests a repaint; IsEnabled is included because Render
         // dims the whole control when disabled.
         AffectsRender<ConsoleLedButton>(IsCheckedProperty, LabelProperty, LedColorHexProperty, IsEnabledProperty);
+        // The width comes from the caption, so a new label is measured again.
+        AffectsMeasure<ConsoleLedButton>(LabelProperty);
     }
 
     public bool IsChecked

@@ -317,6 +317,14 @@ public sealed class SpectrumEqControl : Control
         }
     }
 
+    // A capture lost without a release (the window loses focus mid-drag) also ends the drag.
+    protected override void OnPointerCaptureLost(PointerCaptureLostEventArgs e)
+    {
+        base.OnPointerCaptureLost(e);
+        _dragBandIndex = -1;
+        InvalidateVisual();
+    }
+
     /// <summary>
     /// Each wheel notch over a marker, or anywhere while dragging, reports a Q step of +0.25 for
     /// upward scroll and −0.25 otherwise.

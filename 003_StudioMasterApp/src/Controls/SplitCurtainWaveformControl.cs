@@ -146,6 +146,13 @@ public sealed class SplitCurtainWaveformControl : Control
         }
     }
 
+    // A capture lost without a release (the window loses focus mid-drag) also ends the drag.
+    protected override void OnPointerCaptureLost(PointerCaptureLostEventArgs e)
+    {
+        base.OnPointerCaptureLost(e);
+        _draggingCurtain = false;
+    }
+
     // ─── RENDER ──────────────────────────────────────────────────────────
     public override void Render(DrawingContext context)
     {
@@ -278,10 +285,10 @@ public sealed class SplitCurtainWaveformControl : Control
 
     private static void DrawCornerPillRight(DrawingContext ctx, string text, double rightX, double y, Color accent)
     {
-        var tf = new Typeface("Inter", FontStyle.Normal, FontWeight.Bold);
+        var tf = new Typeface("Inter", FontStyle.Normal, FontWeight.SemiBold);
         var ft = new FormattedText(text,
             System.Globalization.CultureInfo.InvariantCulture,
-            FlowDirection.LeftToRight, tf, 9.5,
+            FlowDirection.LeftToRight, tf, 10,
             new SolidColorBrush(accent, 1));
         // Computes the pill's left edge by subtracting the measured text width plus 14 px padding
         // from rightX, then hands off to DrawCornerPill.

@@ -337,8 +337,9 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     [RelayCommand]
     private void UndoRack()
     {
-        // Stopping the pending record first keeps a debounced tick from firing after the restore
-        // and logging it as a new state.
+        // A pending edit is recorded first, so undo steps back from it; stopping the timer keeps a
+        // debounced tick from firing after the restore and logging it as a new state.
+        if (_historyDebounceTimer.IsEnabled) _history.RecordState(BuildParams());
         _historyDebounceTimer.Stop();
         MasteringParams? prev = _history.Undo();
         if (prev is null)
@@ -357,6 +358,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
     [RelayCommand]
     private void RedoRack()
     {
+        if (_historyDebounceTimer.IsEnabled) _history.RecordState(BuildParams());
         _historyDebounceTimer.Stop();
         MasteringParams? next = _history.Redo();
         if (next is null)

@@ -282,7 +282,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             }
             if (!silent) StatusMessage = Loc.Format("Status.AudioDevicesRefreshed", AudioDevices.Count);
         }
-        catch { }
+        catch (Exception ex) { if (!silent) StatusMessage = ex.Message; }
     }
 
     [RelayCommand]
@@ -463,9 +463,10 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         // A stopped timer means no edit is pending, so nothing is recorded.
         if (!_historyDebounceTimer.IsEnabled) return;
         _historyDebounceTimer.Stop();
-        // Notifications are raised only when RecordState returns true.
-        if (_history.RecordState(BuildParams()))
-            NotifyHistoryStateChanged();
+        // CanUndo reads the stopped timer too, so the notifications follow even when RecordState
+        // records nothing.
+        _history.RecordState(BuildParams());
+        NotifyHistoryStateChanged();
     }
 
     [RelayCommand]

@@ -725,7 +725,6 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         _meterTimer.Stop();
         _analysisDebounceTimer.Stop();
         _historyDebounceTimer.Stop();
-        _previewGate.Dispose();
         _engine?.Dispose();
     }
 }

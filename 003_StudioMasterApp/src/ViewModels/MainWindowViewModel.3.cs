@@ -445,6 +445,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
         finally { _suppressLiveUpdates = false; }
 
         await RunAutoMasterAsync();
+        // A failed auto-master pass keeps its error status.
+        if (StatusMessage.StartsWith(Loc.Format("Status.AutoMasterError", string.Empty), StringComparison.Ordinal)) return;
         StatusMessage = Loc.Format("Status.AiApplied", matched.Name, Ai.LastAiAnalysis.Confidence);
     }
 
