@@ -91,9 +91,13 @@ public class AppViewModelTests
         using var vm = NewViewModel();
         await vm.LoadAudioFileAsync(WriteWav("mix.wav"));
         var start = Rack(vm);
+        // Export settings chosen just before are not the rack's to change.
+        vm.ExportBitDepth = BitDepth.Pcm16;
+        vm.ExportFormat = ExportFormat.Flac;
         await vm.RunAutoMasterCommand.ExecuteAsync(null);
         var primary = Rack(vm);
         Assert.NotEqual(start, primary);
+        Assert.Equal((BitDepth.Pcm16, ExportFormat.Flac), (vm.ExportBitDepth, vm.ExportFormat));
 
         vm.SwitchSnapshotSlotCommand.Execute("1");
         var variation = Rack(vm);

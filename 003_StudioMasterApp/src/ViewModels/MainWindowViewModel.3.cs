@@ -31,6 +31,9 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             // The amount is copied once so the background match and the final status message use
             // the same value even if the slider moves meanwhile.
             var amt = ReferenceMatchAmount;
+            // The engine builds on the rack it holds, so it first gets the current one, export
+            // settings included, which their own edits do not send.
+            _engine.UpdateParams(BuildParams());
             var suggestion = await Task.Run(() => _engine.MatchReference(amt));
             // Order matters: the suggestion is written into the properties first, so BuildParams
             // on the next lines reflects it for the history entry, the engine's EQ curve and the
@@ -465,6 +468,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             var genreId = SelectedGenre.Id;
             var characterId = SelectedCharacter.Id;
             var intensity = AutoMasterIntensity;
+            // As for the reference match, the engine first gets the current rack.
+            _engine.UpdateParams(BuildParams());
             var suggestion = await Task.Run(() => _engine.AutoMaster(presetId, genreId, characterId, intensity));
 
             // The primary suggestion is applied and recorded before the variation passes, so a
