@@ -559,6 +559,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             // The amount is copied before the background call, so the match uses the value at the
             // moment of the click even if the slider moves meanwhile.
             var amt = ReferenceMatchAmount;
+            // The engine first gets the current rack, export settings included.
+            _engine.UpdateParams(BuildParams());
             ReferenceMatchSuggestion suggestion = await Task.Run(() => _engine.MatchReference(amt));
             ApplyParamsToProperties(suggestion.Params);
 

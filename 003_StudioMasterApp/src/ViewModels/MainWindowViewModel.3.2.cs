@@ -185,7 +185,9 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
 
         await RunAutoMasterAsync();
         
-        // Written after auto-master so it replaces that method's own status message.
+        // Written after auto-master so it replaces that method's own success message; a failure
+        // keeps its error status.
+        if (StatusMessage.StartsWith(Loc.Format("Status.AutoMasterError", string.Empty), StringComparison.Ordinal)) return;
         StatusMessage = Loc.Format("Status.AiApplied", matched.Name, Ai.LastAiAnalysis.Confidence);
     }
 
@@ -202,7 +204,9 @@ public sealed partial class MainWindowViewModel : ObservableObject, IDisposable
             string characterId = SelectedCharacter.Id;
             double intensity = AutoMasterIntensity;
 
-            // Variation 1 = slot actif (personnage choisi)
+            // Variation 1 = slot actif (personnage choisi); the engine first gets the current rack,
+            // export settings included.
+            _engine.UpdateParams(BuildParams());
             AutoMasterSuggestion suggestion = await Task.Run(() => _engine.AutoMaster(presetId, genreId, characterId, intensity));
             ApplyParamsToProperties(suggestion.Params);
             // History observers are notified only when RecordState returns true.
