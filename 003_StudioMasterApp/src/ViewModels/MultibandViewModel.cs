@@ -117,13 +117,12 @@ public sealed partial class MultibandViewModel : ObservableObject {
     /// Always writes three crossovers and one entry per band, in display order.
     /// </summary>
     public MultibandConfig ToConfig() {
-        var cfg = new MultibandConfig {
+        return new MultibandConfig {
             Enabled = Enabled,
             CrossoverHz = new List<double> { Crossover1Hz, Crossover2Hz, Crossover3Hz },
             Mix = Mix,
             Bands = Bands.Select(static b => b.ToConfig()).ToList()
         };
-        return cfg;
     }
 }
 
