@@ -75,7 +75,7 @@ public sealed class VectorscopeControl : Control
             double a = Math.Clamp((i + 1) / (double)AgeBuckets * 112.0, 14, 112);
             // Uses the same ramp capped at 112 and floored at 14, so each trail stays dimmer than
             // the dots of its bucket.
-            p[i] = new Pen(new SolidColorBrush(Color.FromArgb((byte)a, AgeBuckets, 0xb9, 0x81)), 1);
+            p[i] = new Pen(new SolidColorBrush(Color.FromArgb((byte)a, 0x10, 0xb9, 0x81)), 1);
         }
 
         return p;
