@@ -99,21 +99,21 @@ public sealed class WaveformControl : Control
         if (properties.IsRightButtonPressed)
         {
             // Right click: move loop end to this position, kept after the loop start.
-            var newStart = Math.Max(ratio, LoopStartRatio + 0.02);
+            var newEnd = Math.Max(ratio, LoopStartRatio + 0.02);
             // The end is kept at least 0.02 after the current start and then clamped to [0.02..1].
             // With start 0.30, a click at 0.25 gives max(0.25, 0.32) = 0.32. With start 0.99, the
             // max is 1.01 and the clamp pulls it to 1.0.
-            LoopRangeChanged?.Invoke(this, (LoopStartRatio, Math.Clamp(newStart, 0.02, 1.0)));
+            LoopRangeChanged?.Invoke(this, (LoopStartRatio, Math.Clamp(newEnd, 0.02, 1.0)));
             return;
         }
         if (e.KeyModifiers.HasFlag(KeyModifiers.Shift))
         {
             // Shift+click: move loop start, kept before the loop end.
-            var newEnd = Math.Min(ratio, LoopEndRatio - 0.02);
+            var newStart = Math.Min(ratio, LoopEndRatio - 0.02);
             // This mirrors the right-click case: the start is kept at least 0.02 before the
             // current end and clamped to [0..0.98], so with end 0.50 a Shift-click at 0.60 sends
             // start 0.48 and the end unchanged.
-            LoopRangeChanged?.Invoke(this, (Math.Clamp(newEnd, 0.0, 0.98), LoopEndRatio));
+            LoopRangeChanged?.Invoke(this, (Math.Clamp(newStart, 0.0, 0.98), LoopEndRatio));
             return;
         }
         // Any other press, including a middle click, seeks.
@@ -201,9 +201,9 @@ public sealed class WaveformControl : Control
 
             var fallback = Color.Parse("#38BDF8");
             var accent = Color.TryParse(AccentColorHex, out var parsed) ? parsed : fallback;
-            var playedBrush = new SolidColorBrush(accent);
+            var unplayedBrush = new SolidColorBrush(accent);
             // Same hue as the accent, with alpha 185 instead of full opacity.
-            var unplayedBrush = new SolidColorBrush(Color.FromArgb(185, accent.R, accent.G, accent.B));
+            var playedBrush = new SolidColorBrush(Color.FromArgb(185, accent.R, accent.G, accent.B));
             var clipBrush = new SolidColorBrush(Color.Parse("#F43F5E"));
             var playedX = Math.Clamp(PositionRatio, 0.0, 1.0) * bounds.Width;
 
@@ -225,7 +225,7 @@ public sealed class WaveformControl : Control
                 // the 185-alpha brush and bars to its right take the opaque accent.
                 var brush = Math.Abs(min) >= 0.995f || Math.Abs(max) >= 0.995f
                     ? clipBrush
-                    : x <= playedX ? unplayedBrush : playedBrush;
+                    : x <= playedX ? playedBrush : unplayedBrush;
                 context.DrawRectangle(brush, null, new Rect(x, y1, Math.Max(1, step - 0.5), height));
             }
         }
