@@ -230,15 +230,15 @@ public sealed class ConsoleFaderControl : Control
 
         // Draw fixed precision scale ticks
         var tickPen = new Pen(new SolidColorBrush(Color.Parse("#2C3A52"), 1), 1);
-        var centerPen = new Pen(new SolidColorBrush(Color.Parse("#546887"), 1), 1.2);
+        var majorTickPen = new Pen(new SolidColorBrush(Color.Parse("#546887"), 1), 1.2);
         // Eleven ticks split the track into tenths; the two ends and the middle get the longer,
         // brighter pen.
         for (int i = 0; i <= 10; i++)
         {
             var tx = x0 + (i / 10.0) * trackWidth;
-            var isCenter = (i == 0 || i == 5 || i == 10);
-            var p = isCenter ? centerPen : tickPen;
-            var len = isCenter ? 3.5 : 2.2;
+            var isMajor = (i == 0 || i == 5 || i == 10);
+            var p = isMajor ? majorTickPen : tickPen;
+            var len = isMajor ? 3.5 : 2.2;
             context.DrawLine(p, new Point(tx, cy - 4.5 - len), new Point(tx, cy - 4.5));
             context.DrawLine(p, new Point(tx, cy + 4.5), new Point(tx, cy + 4.5 + len));
         }

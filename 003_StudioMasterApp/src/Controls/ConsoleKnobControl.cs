@@ -261,8 +261,8 @@ public sealed class ConsoleKnobControl : Control
         var center = new Point(w * 0.5, 14d + r + 3d);
 
         double tickInner = r + 6.5;
-        double mainTickOuter = r + 4.0;
-        double minorTickOuter = r + 2.8;
+        double minorTickOuter = r + 4.0;
+        double majorTickOuter = r + 2.8;
 
         var tickPen = new Pen(new SolidColorBrush(Color.Parse("#3A4A66"), 1.0), 1.0);
         var tickMajorPen = new Pen(new SolidColorBrush(Color.Parse("#64748B"), 1.0), 1.3);
@@ -278,7 +278,7 @@ public sealed class ConsoleKnobControl : Control
             bool major = i == 0 || i == steps / 2 || i == steps;
             // Every tick ends at r+6.5. Major ticks start at r+2.8 and minor ones at r+4.0, so
             // major ticks are longer, 3.7 px against 2.5 px.
-            double outer = major ? minorTickOuter : mainTickOuter;
+            double outer = major ? majorTickOuter : minorTickOuter;
             context.DrawLine(major ? tickMajorPen : tickPen,
                 new Point(center.X + cos * outer, center.Y + sin * outer),
                 new Point(center.X + cos * tickInner, center.Y + sin * tickInner));
