@@ -142,16 +142,16 @@ public sealed class StereoMeterControl : Control
         var corrRect = new Rect(0, vizH + 8, w, corrH);
         context.DrawRectangle(BgBrush, BorderPen, corrRect, 5, 5);
 
-        double cx = Math.Clamp(Correlation, -1, 1);
+        double corr = Math.Clamp(Correlation, -1, 1);
         double centre = corrRect.X + corrRect.Width * 0.5;
         // Maps -1 to the left edge, 0 to the centre and +1 to the right edge; in a 100 px row,
         // +0.5 lands at 75.
-        double markerX = corrRect.X + (cx * 0.5 + 0.5) * corrRect.Width;
+        double markerX = corrRect.X + (corr * 0.5 + 0.5) * corrRect.Width;
 
         // centre zero-line
         context.DrawLine(CenterPen, new Point(centre, corrRect.Y + 3), new Point(centre, corrRect.Bottom - 3));
 
-        var corrBrush = cx < 0 ? CorrBadBrush : cx < 0.3 ? CorrWarnBrush : CorrGoodBrush;
+        var corrBrush = corr < 0 ? CorrBadBrush : corr < 0.3 ? CorrWarnBrush : CorrGoodBrush;
         // The bar always grows from the centre toward the marker. Its 3 px minimum keeps a sliver
         // visible at exactly 0, which is drawn amber.
         double barX = Math.Min(centre, markerX);
@@ -164,7 +164,7 @@ public sealed class StereoMeterControl : Control
         string phase = string.IsNullOrWhiteSpace(PhaseLabel) ? "PHASE" : PhaseLabel;
         // The format gives positive values a plus sign and prints zero unsigned, e.g. "PHASE
         // +0.42" or "PHASE 0.00".
-        var label = new FormattedText($"{phase} {cx:+0.00;-0.00;0.00}",
+        var label = new FormattedText($"{phase} {corr:+0.00;-0.00;0.00}",
             System.Globalization.CultureInfo.CurrentCulture,
             FlowDirection.LeftToRight, InterSemiBold, 9.5, PhaseTextBrush);
         context.DrawText(label, new Point(centre - label.Width * 0.5, corrRect.Y + 6.5));
