@@ -48,8 +48,7 @@ public sealed class ConsoleGrMeterControl : Control
         // Below this size there is no room for the inset segments, so nothing is drawn.
         if (width < 20 || height < 4) return;
 
-        Color accent;
-        accent = Color.TryParse(AccentColorHex, out var c) ? c : Color.Parse("#F59E0B");
+        Color accent = Color.TryParse(AccentColorHex, out var c) ? c : Color.Parse("#F59E0B");
 
         // backing
         context.DrawRectangle(
