@@ -133,7 +133,7 @@ public sealed class DspEnumDisplayConverter : IValueConverter, IMultiValueConver
                 StemEngineMode.NeuralStudioHd => lang switch { "fr" => "IA Studio HD (RoFormer MIT)", "es" => "IA Studio HD (RoFormer MIT)", _ => "Studio HD AI (RoFormer MIT)" },
                 _ => sem.ToString()
             },
-            uint uvu => $"{uvu}x",
+            uint uv => $"{uv}x",
             int iv => $"{iv}x",
             _ => value?.ToString() ?? string.Empty
         };
