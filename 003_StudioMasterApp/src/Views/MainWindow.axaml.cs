@@ -378,8 +378,7 @@ public partial class MainWindow : Window
 
     private async void OnImportOnnxPackClick(object? sender, RoutedEventArgs e)
     {
-        object vmObj = DataContext;
-        if (vmObj is not MainWindowViewModel vm)
+        if (DataContext is not MainWindowViewModel vm)
         {
             return;
         }
@@ -413,8 +412,7 @@ public partial class MainWindow : Window
 
     private async void OnOpenSessionClick(object? sender, RoutedEventArgs e)
     {
-        object vmObj = DataContext;
-        if (vmObj is not MainWindowViewModel vm)
+        if (DataContext is not MainWindowViewModel vm)
         {
             return;
         }
@@ -434,8 +432,7 @@ public partial class MainWindow : Window
 
     private async void OnSaveSessionClick(object? sender, RoutedEventArgs e)
     {
-        object vmObj = DataContext;
-        if (vmObj is not MainWindowViewModel vm)
+        if (DataContext is not MainWindowViewModel vm)
         {
             return;
         }
@@ -573,8 +570,7 @@ public partial class MainWindow : Window
 
     private async void OnOpenFileClick(object? sender, RoutedEventArgs e)
     {
-        object vmObj = DataContext;
-        if (vmObj is not MainWindowViewModel vm)
+        if (DataContext is not MainWindowViewModel vm)
         {
             return;
         }
@@ -589,10 +585,9 @@ public partial class MainWindow : Window
 
     private async void OnExportSingleClick(object? sender, RoutedEventArgs e)
     {
-        object vmObj = DataContext;
         // Export first requires CanExport, then the single-master pro feature, and only then the
         // save dialog.
-        if (vmObj is not MainWindowViewModel vm || !vm.CanExport)
+        if (DataContext is not MainWindowViewModel vm || !vm.CanExport)
         {
             return;
         }
@@ -620,8 +615,7 @@ public partial class MainWindow : Window
 
     private async void OnExportPackClick(object? sender, RoutedEventArgs e)
     {
-        object vmObj = DataContext;
-        if (vmObj is not MainWindowViewModel vm || !vm.CanExport)
+        if (DataContext is not MainWindowViewModel vm || !vm.CanExport)
         {
             return;
         }
