@@ -54,8 +54,8 @@ public static class GuidedTourCatalog
     /// List order is the display order, and the numbered titles 1 to 7 follow it. Each badgeText is
     /// a hand-written string: its step count (6 or 4 here) and duration are not computed from the
     /// steps list, so adding or removing a step means editing the badge too. Only split_compare
-    /// sets requiresSplitView, on all four of its steps and each with an explicit null stepIndex.
-    /// Where stepIndex is set in this list it ranges from 0 to 4. One element may be targeted by
+    /// sets requiresSplitView, on all four of its steps and each with an explicit null rackTabIndex.
+    /// Where rackTabIndex is set in this list it ranges from 0 to 4. One element may be targeted by
     /// consecutive steps, as MasteringRackCard is in punch_density.
     /// </summary>
     public static IReadOnlyList<GuidedTourDefinition> All { get; } = new List<GuidedTourDefinition>
@@ -102,7 +102,7 @@ public static class GuidedTourCatalog
                     title: "Exporter le Pack Distribution en 1 clic",
                     description: "Générez simultanément 4 masters optimisés (Spotify 44.1k/24b, Apple Digital Masters 48k/24b -16 LUFS, CD 16b TPDF Noise-Shaped, Archive FLAC 24b) + les rapports QC.",
                     proTip: "Utilisez le bouton « Session » dans l'en-tête pour sauvegarder vos réglages en .smproj et y revenir plus tard.",
-                    stepIndex: 4
+                    rackTabIndex: 4
                 )
             }
         ),
@@ -151,28 +151,28 @@ public static class GuidedTourCatalog
                     title: "Compresseur Glue & Mono Maker LR4",
                     description: "Le Sidechain HPF (90-120 Hz) empêche la grosse caisse de faire pomper la compression. Le Mono Maker Linkwitz-Riley 24 dB/oct recentre les basses pour un grave solide.",
                     proTip: "Visez 1 à 2.5 dB de réduction de gain (Comp GR) avec un mix parallèle de 60 à 80 %.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Saturation 4×, Pré-Clipper 4× & Limiteur 8×",
                     description: "Le Pré-Clipper 4× rabote proprement les micro-transitoires brefs avant le limiteur : cela augmente la force sonore perçue (Rock, Metal, Techno, Rap) tout en réduisant le pompage.",
                     proTip: "Utilisez l'oversampling 8× sur le limiteur pour garantir un True Peak irréprochable sur les plateformes streaming.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Surveiller Vectorscope, True Peak live, GR & Phase",
                     description: "Les vumètres temps réel affichent les crêtes L/R, le Vectorscope / Goniomètre stéréo GPU avec True Peak 4× live, la corrélation de phase et les réductions de gain instantanées.",
                     proTip: "Si Limiter GR dépasse durablement 4-5 dB, soulagez-le légèrement avec le Pré-Clipper ou baissez l'Input Trim.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "MetrologyCard",
                     title: "Comparer la Métrologie BS.1770-4",
                     description: "Suivez en temps réel l'évolution entre la SOURCE et le MASTER : Integrated LUFS, True Peak 4×, LRA (dynamique), Crest Factor et Clips détectés.",
                     proTip: "Conservez un LRA ≥ 4 LU et 0 clip détecté pour un master puissant mais respirant.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 )
             }
         ),
@@ -189,7 +189,7 @@ public static class GuidedTourCatalog
                     description: "La vue Split met face à face votre Mix Original (Ambre) et votre Master Final (Cyan) avec transport et écoute dédiés.",
                     proTip: "Idéal pour la validation finale avant export ou pour présenter le résultat à un artiste/client.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitBeforeCard",
@@ -197,7 +197,7 @@ public static class GuidedTourCatalog
                     description: "Retrouvez toutes les mesures de la source brute, sa forme d'onde ambre et son spectre FFT original, avec un bouton d'écoute instantané.",
                     proTip: "Le panneau actif s'illumine automatiquement dès que vous basculez entre A et B.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitDeltaSpine",
@@ -205,7 +205,7 @@ public static class GuidedTourCatalog
                     description: "Visualisez immédiatement les écarts Δ Loudness, Δ True Peak, Δ Crest et Δ Phase, et alternez A ↔ B sans clic en un clic.",
                     proTip: "Un Δ Phase positif indique un meilleur recentrage du bas du spectre grâce au Mono Maker.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitCurtainCard",
@@ -213,7 +213,7 @@ public static class GuidedTourCatalog
                     description: "Glissez la poignée centrale de gauche à droite pour comparer visuellement l'enveloppe dynamique Avant (Ambre) et Après (Cyan) sur toute la durée du titre.",
                     proTip: "Vérifiez que la forme d'onde masterisée gagne en densité sans devenir un bloc totalement écrasé.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 )
             }
         ),
@@ -235,21 +235,21 @@ public static class GuidedTourCatalog
                     title: "Compresseur Multibande 4 bandes LR4",
                     description: "Contrôlez séparément Sub/Bass, Low-Mid, High-Mid et Air avec un crossover Linkwitz-Riley 24 dB/oct compensé en phase (somme plate exacte) et solo par bande.",
                     proTip: "Visez 1 à 2 dB de contrôle sur Sub/Bass pour stabiliser la basse sans écraser la brillance de la bande Air.",
-                    stepIndex: 1
+                    rackTabIndex: 1
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Stress Lossy FFT, Simulation d'Enceintes & Réf.",
                     description: "Testez la résistance de votre master via la simulation psychoacoustique de stress lossy (bande passante/quantification + mode DELTA), écoutez Smartphone / Voiture / Club / NS-10, ou alignez la courbe tonale sur une piste de référence.",
                     proTip: "Les simulations Codec et Enceintes sont toujours automatiquement bypassées lors de l'export final lossless.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "AbListenBar",
                     title: "Comparaison A / B / C & Snapshots Rack 1-4",
                     description: "Comparez instantanément Original (A), Master (B) et Référence (C) au même volume perçu, et utilisez les touches 1 à 4 pour comparer 4 réglages complets + Ctrl+Z / Ctrl+Y.",
                     proTip: "Raccourcis studio : Espace (Play/Pause), B (A/B), C (Réf), M (Mono), L (Boucle), 1-4 (Snapshots), Ctrl+Z/Y (Undo/Redo), Ctrl+O/S.",
-                    stepIndex: 0
+                    rackTabIndex: 0
                 ),
                 new(
                     elementName: "ViewModeSwitcher",
@@ -283,21 +283,21 @@ public static class GuidedTourCatalog
                     title: "Diagnostic Mix Doctor (100% Local)",
                     description: "L'onglet Export & Notes affiche le genre détecté, son niveau de confiance, la fenêtre du refrain mesurée et les alertes Mix Doctor (excès sub, boue 250 Hz, dureté 3-5 kHz, phase, sur-compression), corrigibles en 1 clic depuis le bouton « Corriger Mix ».",
                     proTip: "Corrigez un excès de dureté ou de boue avant le limiteur pour gagner 1 à 2 dB de loudness propre.",
-                    stepIndex: 4
+                    rackTabIndex: 4
                 ),
                 new(
                     elementName: "StemRebalanceCard",
                     title: "4-Stem Rebalance & Coupure / Isolation (S / M)",
                     description: "Rééquilibrez Vocals, Drums, Bass et Other (±4 dB, unité exacte à 0 dB) ou utilisez les boutons S (Solo) et M (Mute) pour couper la voix (instrumental), couper la batterie ou isoler un stem en temps réel (10 essais gratuits partagés Standalone + VST3, illimité en Pro).",
                     proTip: "Cliquez M sur VOCALS pour écouter instantanément une version instrumentale, ou S sur DRUMS pour vérifier le punch rythmique.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Vectorscope GPU, Live True Peak & Console VST3 / CLAP Pro",
                     description: "Suivez l'image stéréo sur le Vectorscope Lissajous GPU, la Clarté Psychoacoustique (Unmask / De-Harsh) et le True Peak 4× temps réel. Le même moteur DSP 64-bit est packagé en plugin DAW natif VST3 & CLAP 1.2 multilingue (FR/EN/ES, 38 paramètres automatisables) avec Reference Track Matching par glisser-déposer + courbe cible magenta, Unmask/De-Harsh, spectre Pre/Post superposé, 4 points EQ alignés, AI Learn 3 variations A/B/C, Integrated LUFS, Mix Doctor Fix 1 clic, Solo/Mute 4-Stems et essai propre 14 jours.",
                     proTip: "Profitez de 14 jours d'essai sans aucune coupure sonore dans le VST3/CLAP + 10 essais gratuits de coupure/isolation Stem. Une seule clé LF1- débloque Pro en illimité dans Standalone et DAW.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 )
             }
         ),
@@ -313,28 +313,28 @@ public static class GuidedTourCatalog
                     title: "Profils Podcast (-16 LUFS) & Broadcast EBU R128 (-23 LUFS)",
                     description: "Sélectionnez les profils dédiés Podcast / Voix Off (-16 LUFS, passe-haut 78 Hz, contrôle de présence vocale) ou Broadcast TV / Radio EBU R128 (-23.0 LUFS strict, 48 kHz, True Peak -1.0 dBTP) directement dans le sélecteur.",
                     proTip: "Un clic sur Auto-Master calibre immédiatement la voix pour Apple Podcasts, Spotify Podcasts ou la diffusion TV/Radio sans pompage.",
-                    stepIndex: 0
+                    rackTabIndex: 0
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Clarté Psychoacoustique : Unmask & De-Harsh (0-100 %)",
                     description: "Dans l'onglet 3 (Glue, Stéréo & Stems), les encodeurs UNMASK et DE-HARSH / CALM analysent 6 bandes psychoacoustiques (échelle Bark) pour nettoyer la boue 140-320 Hz et lisser la dureté 2.6-4.9 kHz en temps réel, bit-transparents à 0 %.",
                     proTip: "Commencez vers 20 à 35 % sur UNMASK pour dégager la voix, et 15 à 30 % sur DE-HARSH sur les guitares saturées ou cymbales agressives.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "SessionMenuButton",
                     title: "Diagnostic Machine & Moteur 4-Stems Hybride",
                     description: "Ouvrez le menu Session pour consulter votre profil matériel (CPU AVX2, RAM, VRAM GPU) et la recommandation automatique entre le moteur Temps Réel Studio DSP (0 ms) et les 3 packs IA open-source MIT optionnels (SCNet, HTDemucs v4, Mel-Band RoFormer).",
                     proTip: "Même sans carte graphique dédiée, le moteur DSP Temps Réel (0 ms) et le pack SCNet CPU léger restent utilisables avec une reconstruction différentielle bit-exacte.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Reference Match par Glisser-Déposer dans le VST3 / CLAP",
                     description: "Dans votre DAW (FL Studio, Ableton, Cubase, Reaper), glissez-déposez un titre de référence directement sur la fenêtre du plugin LufsForge ou cliquez LOAD REF dans l'onglet TRANSLATION pour afficher la courbe cible magenta et doser REF MATCH (0-100 %).",
                     proTip: "Tous les nouveaux contrôles (Unmask, De-Harsh, Ref Match) font partie des 38 paramètres automatisables du plugin VST3 et CLAP 1.2.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 )
             }
         ),
@@ -343,7 +343,7 @@ public static class GuidedTourCatalog
     /// <summary>
     /// English tours, returned by GetCatalog for every code other than "fr" and "es", so they act
     /// as the fallback for unknown or empty codes. The list mirrors the French one entry for entry:
-    /// same ids in the same order, same step counts, same elementName sequence, same stepIndex
+    /// same ids in the same order, same step counts, same elementName sequence, same rackTabIndex
     /// values (for example 2, 3, 3, 3 in punch_density) and the same requiresSplitView steps. Only
     /// the title, subtitle, badge, description and tip text is translated. Any structural change
     /// made to one list has to be repeated in the other two to keep the languages aligned.
@@ -392,7 +392,7 @@ public static class GuidedTourCatalog
                     title: "Export 1-Click Distribution Pack",
                     description: "Generate 4 delivery-ready masters simultaneously (Spotify 44.1k/24b, Apple Digital Masters 48k/24b, CD 16b Noise-Shaped, Archive FLAC 24b) + QC reports.",
                     proTip: "Use the Session menu in the header to save your mastering chain as a .smproj file.",
-                    stepIndex: 4
+                    rackTabIndex: 4
                 )
             }
         ),
@@ -441,28 +441,28 @@ public static class GuidedTourCatalog
                     title: "Glue Bus Compressor & LR4 Mono Maker",
                     description: "Sidechain HPF keeps kick drum energy from pumping the mix; LR4 Mono Maker centers sub-bass with zero phase ripple.",
                     proTip: "Target 1 to 2.5 dB of Glue GR with 60 to 80% parallel mix for effortless cohesion.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "4x Saturation, 4x Pre-Clipper & 8x FIR Limiter",
                     description: "Phase-aligned 4x Pre-Clipper smoothly rounds brief transient spikes ahead of the brickwall limiter for louder, cleaner masters.",
                     proTip: "Use 8x limiter oversampling for spotless inter-sample True Peak compliance.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Monitor Live GR, Peak & Phase",
                     description: "60 FPS studio meters display L/R peaks, phase correlation and real-time compressor/limiter gain reduction.",
                     proTip: "If Limiter GR stays above 4-5 dB, engage the 4x Pre-Clipper or ease Input Trim.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "MetrologyCard",
                     title: "Compare BS.1770-4 Before/After",
                     description: "Track Integrated LUFS, True Peak 4x, LRA, Crest Factor and Clipped Samples live.",
                     proTip: "Keep LRA >= 4 LU and 0 clipped samples for loud yet breathable masters.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 )
             }
         ),
@@ -479,7 +479,7 @@ public static class GuidedTourCatalog
                     description: "Places your Original Mix (Amber) and Final Master (Cyan) side by side with dedicated transport.",
                     proTip: "Ideal for final sign-off or client presentations.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitBeforeCard",
@@ -487,7 +487,7 @@ public static class GuidedTourCatalog
                     description: "Inspect source BS.1770-4 metrics, amber waveform and original FFT spectrum with instant playback.",
                     proTip: "The active monitor pane highlights automatically when toggling A/B.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitDeltaSpine",
@@ -495,7 +495,7 @@ public static class GuidedTourCatalog
                     description: "Read Δ Loudness, Δ True Peak, Δ Crest and Δ Phase at a glance and toggle A ↔ B click-free.",
                     proTip: "Positive Δ Phase confirms tighter low-end focus from Mono Maker.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitCurtainCard",
@@ -503,7 +503,7 @@ public static class GuidedTourCatalog
                     description: "Drag the center handle left and right to compare the Before/After dynamic envelope across the full song.",
                     proTip: "Verify your master gains density without turning into a flat brick.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 )
             }
         ),
@@ -525,21 +525,21 @@ public static class GuidedTourCatalog
                     title: "4-Band LR4 Multiband Compressor",
                     description: "Shape Sub/Bass, Low-Mid, High-Mid and Air independently via a mathematically flat-sum LR4 crossover with per-band Solo.",
                     proTip: "Keep subtle 1-2 dB control on Sub/Bass to lock low end without dulling Air.",
-                    stepIndex: 1
+                    rackTabIndex: 1
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Lossy Stress FFT, Speaker Monitors & Reference Match",
                     description: "Stress-test your master with psychoacoustic lossy simulation (+ DELTA mode), check Smartphone / Car / Club / NS-10 translation, or match a commercial reference track.",
                     proTip: "Lossy stress and speaker simulations are always bypassed on lossless exports.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "AbListenBar",
                     title: "A/B/C Monitoring & 4 Rack Snapshots",
                     description: "Switch instantly between Original (A), Master (B) and Reference (C), and use keys 1-4 for 4 instant rack snapshots + Ctrl+Z / Ctrl+Y.",
                     proTip: "Hotkeys: Space (Play/Pause), B (A/B), C (Ref), M (Mono), L (Loop), 1-4 (Snapshots), Ctrl+Z/Y (Undo/Redo), Ctrl+O/S.",
-                    stepIndex: 0
+                    rackTabIndex: 0
                 ),
                 new(
                     elementName: "ViewModeSwitcher",
@@ -573,21 +573,21 @@ public static class GuidedTourCatalog
                     title: "Local AI Mix Doctor Diagnostics",
                     description: "Tab 5 displays the detected musical genre, confidence score, measured chorus window, and structured Mix Doctor alerts (sub buildup, 250 Hz mud, 3-5 kHz harshness, phase, over-compression), fixable in 1 click from the Fix Mix button.",
                     proTip: "Fix resonant buildup or sub rumble before limiting to gain 1-2 dB of clean headroom.",
-                    stepIndex: 4
+                    rackTabIndex: 4
                 ),
                 new(
                     elementName: "StemRebalanceCard",
                     title: "Real-Time 4-Stem Rebalance & Stem Cut/Solo (S / M)",
                     description: "Balance Vocals, Drums, Bass and Other (±4 dB, exact unity at 0 dB) or toggle S (Solo) and M (Mute) to remove vocals (instrumental), cut drums, or isolate any stem in real time (10 free trials shared across Standalone & VST3, unlimited in Pro).",
                     proTip: "Click M on VOCALS for an instant instrumental pass, or S on DRUMS to inspect transient punch.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "GPU Vectorscope, Psychoacoustic Clarity & Pro VST3 / CLAP Console",
                     description: "Monitor stereo width on the GPU Lissajous Vectorscope alongside Psychoacoustic Clarity (Unmask / De-Harsh) and 4x Live True Peak. The exact same 64-bit DSP engine ships as a multilingual (FR/EN/ES) native VST3 & CLAP 1.2 DAW console with 38 automatable parameters, drag-and-drop Reference Track Matching, Pre/Post FFT spectrum, 4 aligned EQ nodes, 3-variation A/B/C AI Learn, Integrated LUFS target bar, 1-click Mix Doctor Fix, 4-Stem Solo/Mute, and 14-day clean trial.",
                     proTip: "Enjoy a 14-day clean VST3/CLAP trial with zero audio dips, plus 10 free Stem Cut/Solo trials. Activating your LF1- key once unlocks unlimited Pro features across both Standalone and DAW.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 )
             }
         ),
@@ -603,28 +603,28 @@ public static class GuidedTourCatalog
                     title: "Podcast (-16 LUFS) & Broadcast EBU R128 (-23 LUFS)",
                     description: "Select dedicated Podcast / Voiceover (-16 LUFS, 78 Hz HPF, vocal intelligibility focus) or Broadcast TV / Radio EBU R128 (-23.0 LUFS strict, 48 kHz, -1.0 dBTP ceiling) directly from the preset bar.",
                     proTip: "One click on Auto-Master dials in clean voice loudness for Apple Podcasts, Spotify or TV/Radio delivery without pumping.",
-                    stepIndex: 0
+                    rackTabIndex: 0
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Psychoacoustic Clarity: Unmask & De-Harsh (0-100%)",
                     description: "In Tab 3 (Glue, Stereo & Stems), UNMASK and DE-HARSH / CALM continuously analyze 6 Bark-spaced bands to clear 140-320 Hz mud and smooth 2.6-4.9 kHz harshness in real time, bit-transparent at 0%.",
                     proTip: "Start around 20 to 35% on UNMASK to open up vocals, and 15 to 30% on DE-HARSH for edgy guitars or cymbals.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "SessionMenuButton",
                     title: "Machine Hardware Advisor & Hybrid 4-Stem Engine",
                     description: "Open Session to inspect your hardware profile (CPU AVX2, RAM, GPU VRAM) and the automatic recommendation between Realtime Studio DSP (0 ms) and 3 optional MIT neural packs (SCNet, HTDemucs v4, Mel-Band RoFormer).",
                     proTip: "Even on integrated graphics, Realtime Studio DSP (0 ms) and lightweight CPU SCNet run smoothly with bit-exact differential stem recomposition.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Drag-and-Drop Reference Match in VST3 / CLAP",
                     description: "Inside your DAW (FL Studio, Ableton, Cubase, Reaper), drag and drop any reference track onto the LufsForge plugin window or click LOAD REF in the TRANSLATION tab to overlay the magenta target curve and dial REF MATCH (0-100%).",
                     proTip: "Unmask, De-Harsh and Ref Match are fully exposed among the 38 automatable parameters in both VST3 and CLAP 1.2.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 )
             }
         ),
@@ -633,7 +633,7 @@ public static class GuidedTourCatalog
     /// <summary>
     /// Spanish tours, returned by GetCatalog when the lowered code is exactly "es". Like the
     /// English list, it keeps the French structure position by position: the seven ids in the same
-    /// order, six or four steps per tour, the same target element names, the same stepIndex values
+    /// order, six or four steps per tour, the same target element names, the same rackTabIndex values
     /// (4 on the export step of quickstart, 0 on the first step of v23_clarity_podcast_stems) and
     /// requiresSplitView on all four split_compare steps. A tour found by id therefore walks the
     /// same elements in the same order as in the other languages. Its badge strings are literals
@@ -683,7 +683,7 @@ public static class GuidedTourCatalog
                     title: "Exportar Pack Distribución en 1 clic",
                     description: "Genera 4 masters listos para distribución (Spotify 44.1k/24b, Apple Digital Masters 48k/24b, CD 16b Noise-Shaped, Archivo FLAC 24b) + informes QC.",
                     proTip: "Usa el menú Sesión en la cabecera para guardar tu cadena como proyecto .smproj.",
-                    stepIndex: 4
+                    rackTabIndex: 4
                 )
             }
         ),
@@ -732,28 +732,28 @@ public static class GuidedTourCatalog
                     title: "Compresor Glue y Mono Maker LR4",
                     description: "El Sidechain HPF evita que el bombo haga bombear la compresión; el Mono Maker LR4 centra los graves sin alteración de fase.",
                     proTip: "Apunta a 1-2.5 dB de Glue GR con mezcla paralela del 60-80 %.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Saturación 4×, Pre-Clipper 4× y Limitador 8×",
                     description: "El Pre-Clipper 4× alineado en fase suaviza transitorios breves antes del limitador para lograr masters más potentes y limpios.",
                     proTip: "Usa sobremuestreo 8× para un control impecable de True Peak entre muestras.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Supervisar GR, Picos y Fase en Vivo",
                     description: "Los medidores a 60 FPS muestran picos L/R, correlación de fase y reducción de ganancia en tiempo real.",
                     proTip: "Si Limiter GR supera 4-5 dB, apoya con el Pre-Clipper 4× o reduce Input Trim.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "MetrologyCard",
                     title: "Comparar Metrología BS.1770-4",
                     description: "Sigue Integrated LUFS, True Peak 4×, LRA, Crest Factor y Clips detectados en vivo.",
                     proTip: "Mantén LRA ≥ 4 LU y 0 clips para un master contundente pero respirable.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 )
             }
         ),
@@ -770,7 +770,7 @@ public static class GuidedTourCatalog
                     description: "Coloca tu Mezcla Original (Ámbar) y Master Final (Cian) lado a lado con transporte dedicado.",
                     proTip: "Ideal para validación final o presentaciones a artistas y clientes.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitBeforeCard",
@@ -778,7 +778,7 @@ public static class GuidedTourCatalog
                     description: "Consulta las métricas BS.1770-4 de origen, forma de onda ámbar y espectro FFT original con escucha instantánea.",
                     proTip: "El panel activo se ilumina automáticamente al alternar A/B.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitDeltaSpine",
@@ -786,7 +786,7 @@ public static class GuidedTourCatalog
                     description: "Visualiza Δ Loudness, Δ True Peak, Δ Crest y Δ Fase de un vistazo y alterna A ↔ B sin clics.",
                     proTip: "Un Δ Fase positivo confirma unos graves más enfocados gracias al Mono Maker.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 ),
                 new(
                     elementName: "SplitCurtainCard",
@@ -794,7 +794,7 @@ public static class GuidedTourCatalog
                     description: "Arrastra el tirador central de izquierda a derecha para comparar la envolvente dinámica en toda la canción.",
                     proTip: "Comprueba que la forma de onda gane densidad sin aplastarse por completo.",
                     requiresSplitView: true,
-                    stepIndex: null
+                    rackTabIndex: null
                 )
             }
         ),
@@ -816,21 +816,21 @@ public static class GuidedTourCatalog
                     title: "Compresor Multibanda de 4 Bandas LR4",
                     description: "Controla Sub/Bass, Low-Mid, High-Mid y Air por separado con crossover LR4 de suma plana exacta y Solo por banda.",
                     proTip: "Aplica 1-2 dB suaves en Sub/Bass para fijar los graves sin apagar el brillo del Air.",
-                    stepIndex: 1
+                    rackTabIndex: 1
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Stress Lossy FFT, Monitores y Referencia",
                     description: "Prueba tu master con simulación psicoacústica de estrés lossy (+ modo DELTA), revisa Smartphone / Coche / Club / NS-10 o alinea la curva tonal con una referencia.",
                     proTip: "Las simulaciones de estrés lossy y altavoces siempre se desactivan al exportar.",
-                    stepIndex: 3
+                    rackTabIndex: 3
                 ),
                 new(
                     elementName: "AbListenBar",
                     title: "Escucha A/B/C y 4 Snapshots del Rack",
                     description: "Alterna entre Original (A), Master (B) y Referencia (C), y usa las teclas 1-4 para 4 configuraciones instantáneas + Ctrl+Z / Ctrl+Y.",
                     proTip: "Atajos: Espacio (Play/Pausa), B (A/B), C (Ref), M (Mono), L (Bucle), 1-4 (Snapshots), Ctrl+Z/Y (Deshacer/Rehacer), Ctrl+O/S.",
-                    stepIndex: 0
+                    rackTabIndex: 0
                 ),
                 new(
                     elementName: "ViewModeSwitcher",
@@ -864,21 +864,21 @@ public static class GuidedTourCatalog
                     title: "Diagnóstico Mix Doctor (100% Local)",
                     description: "La pestaña 5 muestra el género detectado, confianza, ventana del estribillo y alertas Mix Doctor (exceso sub, barro 250 Hz, dureza 3-5 kHz, fase, sobrecompresión), corregibles en 1 clic desde el botón Corregir Mix.",
                     proTip: "Corrige resonancias o exceso de subgraves antes del limitador para ganar 1-2 dB limpios.",
-                    stepIndex: 4
+                    rackTabIndex: 4
                 ),
                 new(
                     elementName: "StemRebalanceCard",
                     title: "Rebalanceo 4-Stem y Corte / Aislamiento (S / M)",
                     description: "Ajusta Vocals, Drums, Bass y Other (±4 dB, unidad exacta a 0 dB) o pulsa S (Solo) y M (Mute) para quitar la voz (instrumental), cortar la batería o aislar cualquier stem en tiempo real (10 pruebas gratuitas compartidas Standalone + VST3, ilimitado en Pro).",
                     proTip: "Pulsa M en VOCALS para obtener una versión instrumental instantánea o S en DRUMS para revisar la pegada.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Vectorscopio GPU, Claridad Psicoacústica y Consola VST3 / CLAP Pro",
                     description: "Supervisa la imagen estéreo en el Vectorscopio Lissajous GPU junto con Claridad Psicoacústica (Unmask / De-Harsh) y True Peak 4× en vivo. El mismo motor DSP 64-bit incluye una consola DAW VST3 y CLAP 1.2 multilingüe (FR/EN/ES, 38 parámetros automatizables) con Reference Track Matching por arrastrar y soltar, espectro Pre/Post, 4 nodos EQ alineados, AI Learn 3 variaciones A/B/C, Integrated LUFS con barra objetivo, Mix Doctor Fix en 1 clic, Solo/Mute 4-Stem y prueba limpia de 14 días.",
                     proTip: "Disfruta de 14 días de prueba sin cortes de audio y 10 pruebas gratuitas de Stem Cut/Solo. Activar tu clave LF1- una vez desbloquea Pro en Standalone y DAW.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 )
             }
         ),
@@ -894,28 +894,28 @@ public static class GuidedTourCatalog
                     title: "Perfiles Podcast (-16 LUFS) y Broadcast EBU R128 (-23 LUFS)",
                     description: "Selecciona Podcast / Voz en off (-16 LUFS, filtro pasa-altos 78 Hz y claridad vocal) o Broadcast TV / Radio EBU R128 (-23.0 LUFS estricto, 48 kHz, True Peak -1.0 dBTP) desde la barra de perfiles.",
                     proTip: "Un clic en Auto-Master calibra la voz al instante para Apple Podcasts, Spotify o televisión sin bombeo.",
-                    stepIndex: 0
+                    rackTabIndex: 0
                 ),
                 new(
                     elementName: "MasteringRackCard",
                     title: "Claridad Psicoacústica: Unmask y De-Harsh (0-100 %)",
                     description: "En la pestaña 3 (Glue, Estéreo y Stems), UNMASK y DE-HARSH / CALM analizan 6 bandas Bark para limpiar el barro en 140-320 Hz y suavizar la dureza en 2.6-4.9 kHz en tiempo real, transparentes al 0 %.",
                     proTip: "Empieza entre 20 y 35 % en UNMASK para abrir la voz y entre 15 y 30 % en DE-HARSH en guitarras o platos brillantes.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "SessionMenuButton",
                     title: "Diagnóstico de Equipo y Motor 4-Stems Híbrido",
                     description: "Abre Sesión para revisar tu hardware (CPU AVX2, RAM, VRAM GPU) y la recomendación automática entre DSP Tiempo Real (0 ms) y los 3 packs IA MIT opcionales (SCNet, HTDemucs v4, Mel-Band RoFormer).",
                     proTip: "Incluso sin GPU dedicada, el motor DSP Tiempo Real (0 ms) y SCNet en CPU funcionan con recomposición diferencial exacta.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 ),
                 new(
                     elementName: "LiveMetersCard",
                     title: "Reference Match por Arrastrar y Soltar en VST3 / CLAP",
                     description: "En tu DAW (FL Studio, Ableton, Cubase, Reaper), arrastra una pista de referencia sobre la ventana del plugin LufsForge o pulsa LOAD REF en TRANSLATION para ver la curva magenta y ajustar REF MATCH (0-100 %).",
                     proTip: "Unmask, De-Harsh y Ref Match forman parte de los 38 parámetros automatizables en VST3 y CLAP 1.2.",
-                    stepIndex: 2
+                    rackTabIndex: 2
                 )
             }
         ),

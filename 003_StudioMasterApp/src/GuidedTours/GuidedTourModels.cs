@@ -5,8 +5,8 @@ namespace StudioMaster.App.GuidedTours;
 /// </summary>
 public sealed record GuidedTourStep
 {
-    public GuidedTourStep(string elementName, string title, string description, string proTip, bool? requiresSplitView = null, int? stepIndex = null) =>
-        (TargetName, Title, Description, ProTip, SplitMode, RackTabIndex) = (elementName, title, description, proTip, requiresSplitView, stepIndex);
+    public GuidedTourStep(string elementName, string title, string description, string proTip, bool? requiresSplitView = null, int? rackTabIndex = null) =>
+        (TargetName, Title, Description, ProTip, SplitMode, RackTabIndex) = (elementName, title, description, proTip, requiresSplitView, rackTabIndex);
 
     public string TargetName { get; init; }
     public string Title { get; init; }
