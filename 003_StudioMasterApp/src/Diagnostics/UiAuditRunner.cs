@@ -1,92 +1,111 @@
 /*
- * Drives the main window through each screen by changing view-model state and running its
- * commands, waiting for a render after each change. For each screen it saves a PNG of the window
- * and appends an audit of overlapping or horizontally out-of-bounds text blocks to one shared
- * report. The order is fixed: optional auto-master, console rack tabs 1–5, split compare, album
- * batch, then the quickstart tour at its second step. The report is written to ui_audit.txt only
- * after every screen is done.
+ * Drives the main window through console rack tabs, split compare, album batch and a guided-tour
+ * step, saving a PNG of each and a text report. For each view it finds the visible, non-blank text
+ * blocks and works out their on-screen rectangles cut down by clipping ancestors. It then lists
+ * pairs that overlap and blocks that run past the window's left or right edge. Every view change
+ * is followed by `WaitForRenderAsync` so the capture and audit see the new layout. It must run on
+ * the UI thread, since it sets view-model state and walks the visual tree.
  */
+using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using StudioMaster.App.ViewModels;
+using StudioMaster.App.Views;
+using IOPath = System.IO.Path;
+using IODirectory = System.IO.Directory;
+using IOFile = System.IO.File;
 
 namespace StudioMaster.App.Diagnostics;
 
 public static class UiAuditRunner
 {
-    public static async Task RunAsync(Views.MainWindow window, MainWindowViewModel vm, string outDir)
+    /// <summary>
+    /// Steps run in a fixed order, because each capture reflects whatever view and tab the previous
+    /// commands left selected; `outDir` is created if missing, and files in it with the same names
+    /// are overwritten.
+    /// </summary>
+    public static async Task RunAsync(MainWindow window, MainWindowViewModel vm, string outDir)
     {
-        // Does nothing if the folder already exists, so a rerun reuses it.
-        Directory.CreateDirectory(outDir);
+        IODirectory.CreateDirectory(outDir);
         var report = new StringBuilder();
 
-        // 1. Mastering Console (Tabs 1-5)
+        // 1. Prepare state: run Auto Master so controls are populated
         if (vm.HasAudio)
         {
-            // Awaited, so mastering has finished before the first capture.
+            // Only runs when audio is loaded; otherwise the views are captured in their
+            // unprocessed state.
             await vm.RunAutoMasterCommand.ExecuteAsync(null);
         }
+
         await WaitForRenderAsync();
+
+        // 2. Capture and inspect all Console Rack tabs
         vm.ShowConsoleViewCommand.Execute(null);
         vm.SelectedRackTabIndex = 0;
         await WaitForRenderAsync();
-
-        CaptureWindow(window, Path.Combine(outDir, "01_console_tab1.png"));
+        CaptureWindow(window, IOPath.Combine(outDir, "01_console_tab1.png"));
         AppendOverlapAudit(window, "Console Tab 1 (Entrée & EQ)", report);
 
-        // idx 1–4 covers tabs 2–5, giving files 02_ to 05_ after 01_ above.
+        // Indices 1 to 4 give files 02 to 05, following tab 0 saved as 01, so five rack tabs are
+        // visited in all.
         for (int idx = 1; idx < 5; idx++)
         {
             vm.SelectedRackTabIndex = idx;
             await WaitForRenderAsync();
-            CaptureWindow(window, Path.Combine(outDir, $"0{idx + 1}_console_tab{idx + 1}.png"));
-            AppendOverlapAudit(window, $"Console Tab {idx + 1}", report);
+            CaptureWindow(window, IOPath.Combine(outDir, $"0{idx+1}_console_tab{idx+1}.png"));
+            AppendOverlapAudit(window, $"Console Tab {idx+1}", report);
         }
 
-        // 2. Split Compare
+        // 3. Split Compare
         vm.SelectedRackTabIndex = 0;
         vm.ShowSplitCompareViewCommand.Execute(null);
         await WaitForRenderAsync();
-        CaptureWindow(window, Path.Combine(outDir, "06_split_compare.png"));
+        CaptureWindow(window, IOPath.Combine(outDir, "06_split_compare.png"));
         AppendOverlapAudit(window, "Split Avant / Après", report);
 
-        // 3. Album Batch
+        // 4. Album Batch
         vm.ShowAlbumBatchViewCommand.Execute(null);
         await WaitForRenderAsync();
-        CaptureWindow(window, Path.Combine(outDir, "07_album_batch.png"));
+        CaptureWindow(window, IOPath.Combine(outDir, "07_album_batch.png"));
         AppendOverlapAudit(window, "Album / EP Batch Mastering", report);
-        // Switches back to the console before the tour starts from there.
-        vm.ShowConsoleViewCommand.Execute(null);
 
-        // 4. Guided Tour Overlay
+        // 5. Guided Tour Card — inspect tooltip bounds
+        vm.ShowConsoleViewCommand.Execute(null);
+        // The tour is started, advanced one step, and the spotlight is updated explicitly before
+        // waiting, so the card is positioned for that step when captured.
         vm.Tour.Start("quickstart");
-        vm.Tour.NextStep(); // Step 2
-        // The spotlight is recomputed explicitly after the step change, before waiting for the
-        // render.
+        vm.Tour.NextStep();
         window.UpdateTourSpotlight();
         await WaitForRenderAsync();
-        CaptureWindow(window, Path.Combine(outDir, "08_guided_tour.png"));
-        
+        CaptureWindow(window, IOPath.Combine(outDir, "08_guided_tour.png"));
+
         var tourCard = window.FindControl<Control>("TourTooltipCard");
-        // If the card is not found, the report gets no tour section.
-        if (tourCard != null)
+        if (tourCard is not null)
         {
-            // Audit if the card is clipped or shape-overlapped.
+            // Scoped to the card, so only its own text is checked, though out-of-bounds is still
+            // measured against the whole window.
             AppendOverlapAudit(window, "Guided Tour Tooltip Card", report, tourCard);
         }
+
+        // cleanup
         vm.Tour.Close();
 
-        await File.WriteAllTextAsync(Path.Combine(outDir, "ui_audit.txt"), report.ToString());
+        await IOFile.WriteAllTextAsync(IOPath.Combine(outDir, "ui_audit.txt"), report.ToString());
     }
 
     /// <summary>
-    /// Waits, then queues an empty job at Render priority so the dispatcher has reached rendering,
-    /// then waits again before a capture.
+    /// Waits for bindings and layout to settle, then awaits an empty job queued at render priority
+    /// so pending higher-priority dispatcher work has run, then pauses again before capturing.
     /// </summary>
     private static async Task WaitForRenderAsync()
     {
@@ -97,93 +116,89 @@ public static class UiAuditRunner
 
     private static void CaptureWindow(Window window, string filePath)
     {
-        // Window bounds are rounded to whole units with a floor of 1, so the bitmap is never
-        // zero-sized. At 96 DPI each unit becomes one pixel.
-        var pixelSize = new PixelSize(
-            Math.Max(1, (int)Math.Round(window.Bounds.Width)),
-            Math.Max(1, (int)Math.Round(window.Bounds.Height)));
-        using var bitmap = new RenderTargetBitmap(pixelSize, new Vector(96, 96));
-        bitmap.Render(window);
-        bitmap.Save(filePath);
+        // At 96 DPI one logical unit is one pixel, so the image matches the window's logical size
+        // whatever the screen scaling; each side is at least 1 pixel.
+        using var rtb = new RenderTargetBitmap(
+            new PixelSize(Math.Max(1, (int)Math.Round(window.Bounds.Width)), Math.Max(1, (int)Math.Round(window.Bounds.Height))),
+            new Vector(96, 96));
+        rtb.Render(window);
+        rtb.Save(filePath);
     }
 
+    /// <summary>
+    /// Coordinates are always relative to `window`, even when `scopeRoot` narrows which text blocks
+    /// are collected.
+    /// </summary>
     private static void AppendOverlapAudit(Window window, string viewName, StringBuilder sb, Control? scopeRoot = null)
     {
-        // Text rectangles are translated into window coordinates, so the window rect starts at
-        // 0,0.
         var rootRect = new Rect(0, 0, window.Bounds.Width, window.Bounds.Height);
-        var scope = scopeRoot ?? (Control)window;
-        
-        // Only visible, non-blank TextBlocks larger than 1×1 are audited, limited to scopeRoot
-        // when one is given.
-        var textElements = scope
-            .GetVisualDescendants()
+        var textBlocks = (scopeRoot ?? window).GetVisualDescendants()
             .OfType<TextBlock>()
             .Where(tb => tb.IsEffectivelyVisible && !string.IsNullOrWhiteSpace(tb.Text) && tb.Bounds.Width > 1 && tb.Bounds.Height > 1)
-            .Select(tb => 
+            .Select(tb =>
             {
-                // A null translation yields an empty rect, which the later Width > 1 filter drops.
-                var topLeft = tb.TranslatePoint(new Point(0, 0), window);
-                if (topLeft == null) return (tb, rect: new Rect());
-                var abs = new Rect(topLeft.Value, tb.Bounds.Size);
+                // A block that cannot be mapped into window coordinates gets an empty rectangle,
+                // which the size filter below discards.
+                if (tb.TranslatePoint(default, window) is not { } p)
+                    return (tb, default(Rect));
                 
-                // Each ClipToBounds ancestor below the window trims the rect to that ancestor's
-                // window-space area. Example: text spanning x 100–300 inside a clipping panel at x
-                // 0–250 is kept as x 100–250.
-                var parent = tb.GetVisualAncestors();
-                foreach (var ancestor in parent)
+                var rect = new Rect(p, tb.Bounds.Size);
+                
+                // Intersect with all clipped parent bounds
+                foreach (var ancestor in tb.GetVisualAncestors())
                 {
-                    if (ancestor == window) break;
-                    if (ancestor.ClipToBounds)
+                    // Ancestors are walked up to the window only, and each one that clips
+                    // contributes its window-space bounds.
+                    if (ancestor == window)
+                        break;
+                    
+                    if (ancestor.ClipToBounds && ancestor.Bounds.Width > 0 && ancestor.Bounds.Height > 0)
                     {
-                        if (ancestor.Bounds.Width > 0 && ancestor.Bounds.Height > 0)
+                        if (ancestor.TranslatePoint(default, window) is { } aPt)
                         {
-                            var pTopLeft = ancestor.TranslatePoint(new Point(0, 0), window);
-                            if (pTopLeft != null)
-                            {
-                                var pAbs = new Rect(pTopLeft.Value, ancestor.Bounds.Size);
-                                abs = abs.Intersect(pAbs);
-                            }
+                            var clipRect = new Rect(aPt, ancestor.Bounds.Size);
+                            // A block clipped away entirely ends up with no area and is dropped by
+                            // the following filter.
+                            rect = rect.Intersect(clipRect);
                         }
                     }
                 }
-                return (tb, rect: abs);
+
+                return (tb, rect);
             })
-            .Where(x => x.rect.Width > 1 && x.rect.Height > 1)
+            .Where(x => x.Item2.Width > 1 && x.Item2.Height > 1)
             .ToList();
 
         var overlaps = new List<string>();
-        // Compares every pair once, j > i, so a pair is reported once, not twice.
-        for (int i = 0; i < textElements.Count; i++)
+        // Each unordered pair is compared once, so n blocks give n(n-1)/2 checks.
+        for (int i = 0; i < textBlocks.Count; i++)
         {
-            for (int j = i + 1; j < textElements.Count; j++)
+            for (int j = i + 1; j < textBlocks.Count; j++)
             {
-                var el1 = textElements[i];
-                var el2 = textElements[j];
-                var intersect = el1.rect.Intersect(el2.rect);
-                // Both sides of the intersection must exceed 2.5, so edges that just touch or
-                // overlap by 2 px are ignored.
-                if (intersect.Width > 2.5 && intersect.Height > 2.5)
+                var a = textBlocks[i];
+                var b = textBlocks[j];
+
+                var inter = a.Item2.Intersect(b.Item2);
+                // Both sides of the intersection must exceed 2.5, so edges that touch or overlap
+                // by 2 px are ignored.
+                if (inter.Width > 2.5 && inter.Height > 2.5)
                 {
-                    overlaps.Add($"  OVERLAP: '{el1.tb.Text}' ({el1.rect.X:0},{el1.rect.Y:0} {el1.rect.Width:0}x{el1.rect.Height:0}) <-> '{el2.tb.Text}' ({el2.rect.X:0},{el2.rect.Y:0} {el2.rect.Width:0}x{el2.rect.Height:0})");
+                    overlaps.Add($"  OVERLAP: '{a.tb.Text}' ({a.Item2.X:0},{a.Item2.Y:0} {a.Item2.Width:0}x{a.Item2.Height:0}) <-> '{b.tb.Text}' ({b.Item2.X:0},{b.Item2.Y:0} {b.Item2.Width:0}x{b.Item2.Height:0})");
                 }
             }
         }
 
-        // Only the horizontal extent is checked, with a 2-unit tolerance. Text already trimmed by
-        // a clipping ancestor is measured by its trimmed rect.
-        var outOfBounds = textElements
-            .Where(x => x.rect.Right > rootRect.Right + 2 || x.rect.Left < -2)
-            .Select(x => $"  OUT_OF_BOUNDS: '{x.tb.Text}' right={x.rect.Right:0} (window={rootRect.Right:0})")
-            .ToList();
+        // A 2 px tolerance applies on each side; a block whose right edge is 1201 in a 1200-wide
+        // window is not reported.
+        var badLayout = textBlocks.Where(x => x.Item2.Right > rootRect.Right + 2 || x.Item2.Left < -2).Select(x => $"  OUT_OF_BOUNDS: '{x.tb.Text}' right={x.Item2.Right:0} (window={rootRect.Right:0})").ToList();
 
-        // Each section opens with a header giving the window size and the number of audited texts,
-        // then the overlap and out-of-bounds counts with their lines.
-        sb.AppendLine(CultureInfo.InvariantCulture, $"=== {viewName} (window {rootRect.Width:0}x{rootRect.Height:0}, visible texts={textElements.Count}) ===");
+        // The invariant culture keeps the report's formatting the same whatever the machine's
+        // locale.
+        sb.AppendLine(CultureInfo.InvariantCulture, $"=== {viewName} (window {rootRect.Width:0}x{rootRect.Height:0}, visible texts={textBlocks.Count}) ===");
         sb.AppendLine(CultureInfo.InvariantCulture, $"  Text Overlaps: {overlaps.Count}");
-        foreach (var o in overlaps) sb.AppendLine(o);
-        sb.AppendLine(CultureInfo.InvariantCulture, $"  Horizontal Out-of-Bounds: {outOfBounds.Count}");
-        foreach (var o in outOfBounds) sb.AppendLine(o);
+        foreach (var ov in overlaps) sb.AppendLine(ov);
+        sb.AppendLine(CultureInfo.InvariantCulture, $"  Horizontal Out-of-Bounds: {badLayout.Count}");
+        foreach (var bl in badLayout) sb.AppendLine(bl);
         sb.AppendLine();
     }
 }
