@@ -1,6 +1,6 @@
 /*
  * Single-track and distribution-pack export through the mastering engine, returning the option and
- * result records of ExportPathResolver.cs, plus the optional ffmpeg MP3 transcoder for promo copies.
+ * result records of ExportModels.cs, plus the optional ffmpeg MP3 transcoder for promo copies.
  */
 using System.Diagnostics;
 using StudioMaster.Core.Abstractions;
