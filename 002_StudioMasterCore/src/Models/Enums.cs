@@ -68,7 +68,7 @@ public enum LimiterStyle
     ModernLoud = 3
 }
 
-/// <summary>Character-specific saturation flavour (Phase 5.4/5.6).</summary>
+/// <summary>Character-specific saturation flavour.</summary>
 public enum SaturationMode
 {
     /// <summary>Odd-harmonic dominant smooth saturation characteristic of analog tape.</summary>
@@ -81,7 +81,7 @@ public enum SaturationMode
     SoftClip = 2
 }
 
-/// <summary>Studio room / loudspeaker emulation profiles for referential evaluation (Phase 5.5).</summary>
+/// <summary>Studio room / loudspeaker emulation profiles for referential evaluation.</summary>
 public enum MonitorMode
 {
     /// <summary>
