@@ -39,8 +39,8 @@ public sealed record StemModelPack(
         ArgumentNullException.ThrowIfNull(profile);
         // 0.5 GB of slack lets a machine that reports slightly under the minimum pass, e.g.
         // TotalRamGb 7.6 + 0.5 = 8.1 ≥ MinRamGb 8.0.
-        var enough_ram = profile.Hardware.TotalRamGb + 0.5 >= MinRamGb;
-        if (!enough_ram)
+        var enoughRam = profile.Hardware.TotalRamGb + 0.5 >= MinRamGb;
+        if (!enoughRam)
         {
             return false;
         }
