@@ -2,7 +2,7 @@ using StudioMaster.Core.Projects;
 
 namespace StudioMaster.Core.Abstractions;
 
-/// <summary>Persist a mastering session as a JSON file (<c>.lfx</c>).</summary>
+/// <summary>Persist a mastering session as a JSON file (<c>.smproj</c>).</summary>
 public interface ISessionProjectRepository
 {
     /// <summary>Persists session JSON to <paramref name="filePath"/>.</summary>

@@ -6,7 +6,7 @@
 namespace StudioMaster.Core.Licensing;
 
 /// <summary>
-/// Local trial / evaluation counters. Values are persisted in <c>license.trial.json</c> under the
+/// Local trial / evaluation counters. Values are persisted in <c>trial_state.json</c> under the
 /// per-user app-data directory. The mastering engine itself never touches this service.
 /// </summary>
 public interface ITrialStateService

@@ -49,7 +49,7 @@ public enum ProFeature
     /// <summary>Album-wide consistent-loudness batch export.</summary>
     AlbumBatchExport,
 
-    /// <summary>Saving unlimited .lfx sessions (free tier expects a gate).</summary>
+    /// <summary>Saving unlimited .smproj sessions (free tier expects a gate).</summary>
     UnlimitedSessionSave,
 
     /// <summary>ONNX vocal/percussion split and other neural accelerators.</summary>
