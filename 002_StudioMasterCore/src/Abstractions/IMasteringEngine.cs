@@ -64,7 +64,7 @@ public interface IMasteringEngine : IDisposable
     /// </summary>
     LiveMeters GetLiveMeters();
 
-    System.Collections.Generic.IReadOnlyList<AudioOutputDevice> ListAudioDevices();
+    IReadOnlyList<AudioOutputDevice> ListAudioDevices();
 
     string SetAudioDevice(string deviceName);
 

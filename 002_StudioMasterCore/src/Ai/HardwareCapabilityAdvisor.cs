@@ -210,7 +210,7 @@ public static class HardwareCapabilityAdvisor
             if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
                 // Apple Silicon has unified GPU memory and compute acceleration via Metal
-                if (RuntimeInformation.ProcessArchitecture == System.Runtime.InteropServices.Architecture.Arm64)
+                if (RuntimeInformation.ProcessArchitecture == Architecture.Arm64)
                 {
                     // A fixed 8.0 GB is assumed for unified memory, which puts such machines in
                     // the upper GPU tiers of Evaluate.
@@ -223,7 +223,7 @@ public static class HardwareCapabilityAdvisor
         try
         {
             // Check Windows Video Controller Registry keys
-            using var baseKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}");
+            using var baseKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}");
             // If the display adapter class key is missing, no GPU is reported.
             if (baseKey == null) return (string.Empty, 0.0, false);
 
