@@ -49,7 +49,7 @@ public class LocalizationCatalogTests
     private static HashSet<(string Key, int Args)> CollectKeys(string root)
     {
         var asked = new HashSet<(string, int)>();
-        foreach (var project in new[] { "StudioMaster.Core", "003_StudioMasterApp" })
+        foreach (var project in new[] { "StudioMaster.Core", "StudioMaster.App" })
         {
             var dir = Path.Combine(root, project);
             // Files the project leaves out of its build (Compile/AvaloniaXaml Remove) ask for nothing.
